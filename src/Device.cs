@@ -500,7 +500,7 @@ public class Device : AudioObject
 
             StartTransparencyChange(GetCurrentTransparency(), 1f, 1f);
             CameraShake.Instance.StartShake(0.2f, 4f);
-            PlayOneShotAtPosition(2, outputAudioMixerGroup, pitchVar: 0);
+            PlayOneShotAtPosition(2, outputAudioMixerGroup);
         }
     }
 

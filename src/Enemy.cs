@@ -39,7 +39,7 @@ public class Enemy : WavableObject
         enemyState.onDetectTarget += OnDetect;
         enemyState.onChaseTarget += OnChase;
         enemyState.onLoseTarget += OnLose;      
-        SetWave(Color.red, false);
+        SetWave(Color.red, false, doReact, isLightWall);
 
         // For example, a colliderRadius of 2 gives 2/2 + 1 = 2 units.
         _detectionRadius = (colliderRadius / 2) + 1;

@@ -411,6 +411,7 @@ public class NullAppearanceAnimation : AudioObject
 
         if (setLightWall)
         {
+            lightWallObjects.AddRange(lightWall.Cast<Transform>());
             foreach (var lightWallObject in lightWallObjects)
             {
                 lightWallObject.gameObject.SetActive(true);

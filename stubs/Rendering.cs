@@ -1,0 +1,140 @@
+// Stand-in for Unity: rendering components hold data only; the host's `screen` command draws them as text.
+// The Animator plays the states the host gives it and sends each state's end event.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float orthographicSize = 5f;
+        public float aspect = 16f / 9f;
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            Vector3 c = transform.position;
+            return new Vector3((p.x - c.x) / (2 * orthographicSize * aspect) + 0.5f, (p.y - c.y) / (2 * orthographicSize) + 0.5f, p.z - c.z);
+        }
+    }
+
+    public class Canvas : Behaviour { }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+    }
+
+    public class Sprite : Object
+    {
+        public Bounds bounds { get; }
+        /// <summary>A blank sprite of the given size in world units (the host's placeholder art).</summary>
+        public Sprite(string name, float width, float height)
+        {
+            this.name = name;
+            bounds = new Bounds(Vector3.zero, new Vector3(width, height, 0));
+        }
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Color color = Color.white;
+        public Sprite sprite;
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 size = sprite != null ? sprite.bounds.size : Vector3.one, s = transform.lossyScale;
+                return new Bounds(transform.position, new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), 0));
+            }
+        }
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public Color startColor = Color.white, endColor = Color.white;
+    }
+
+    public class ParticleSystem : Component
+    {
+        [SerializeField] Color color = Color.white;
+        public int particleCount { get; private set; }
+        public MainModule main => new MainModule { system = this };
+
+        public void Emit(EmitParams emitParams, int count) => particleCount += count;
+
+        public struct MainModule
+        {
+            internal ParticleSystem system;
+            public MinMaxGradient startColor { get => system.color; set => system.color = value.color; }
+        }
+        public struct MinMaxGradient
+        {
+            public Color color;
+            public static implicit operator MinMaxGradient(Color c) => new MinMaxGradient { color = c };
+        }
+        public struct EmitParams
+        {
+            public Vector3 position;
+            public float rotation;
+        }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+
+    public class Animator : Behaviour
+    {
+        public class State
+        {
+            public string name, endEvent;
+            public float length;
+            public bool loop;
+        }
+
+        public float speed = 1f;
+        [SerializeField] List<State> states = new List<State>();
+        State current;
+        float normalizedTime;
+        bool ended;
+
+        /// <summary>Host call: a state of this animator, what it lasts, and the event sent when it ends.</summary>
+        public void AddState(string name, float length, string endEvent = null, bool loop = false) =>
+            states.Add(new State { name = name, length = length, endEvent = endEvent, loop = loop });
+
+        public void Play(string stateName)
+        {
+            current = states.FirstOrDefault(s => s.name == stateName);
+            if (current == null) Debug.LogWarning($"Animator.Play: state '{stateName}' not found on {name}");
+            normalizedTime = 0f;
+            ended = false;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
+            new AnimatorStateInfo { normalizedTime = normalizedTime, state = current?.name };
+
+        internal override void Tick()
+        {
+            if (current == null) return;
+            normalizedTime += Time.deltaTime * speed / current.length;
+            if (normalizedTime >= 1f && !ended && !current.loop)
+            {
+                ended = true;
+                if (current.endEvent != null) Engine.SendToObject(gameObject, current.endEvent);
+            }
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string state;
+        public float normalizedTime;
+        public bool IsName(string name) => state != null && state == name;
+    }
+}
