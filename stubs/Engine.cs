@@ -117,7 +117,7 @@ namespace UnityEngine
             for (var t = from.GetType(); t != typeof(Object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(NonSerializedAttribute))) continue;
                     if (f.IsPublic || f.IsDefined(typeof(SerializeField))) f.SetValue(to, MapValue(f.GetValue(from), map));
                 }
         }
@@ -373,7 +373,6 @@ namespace UnityEngine
             Time.timeScale = 1f;
             Time.frameCount = 0;
             Physics2D.ignored.Clear();
-            Physics2D.ignoredLayers.Clear();
             Physics2D.touching.Clear();
             Microphone.Reset();
             SceneManagement.SceneManager.Reset();

@@ -88,7 +88,9 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : Behaviour
     {
-        public static EventSystem current => FindObjectOfType<EventSystem>();
+        static EventSystem last;
+        /// <summary>The scene's event system; while a scene unloads, the one it had.</summary>
+        public static EventSystem current => last = FindObjectOfType<EventSystem>() ?? last;
         public GameObject currentSelectedGameObject { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected)
