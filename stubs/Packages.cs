@@ -140,8 +140,9 @@ namespace UnityEngine.AI
             Vector3 pos = transform.position, d = destination.Value - pos;
             d.z = 0f;
             float distance = d.magnitude, step = speed * Time.deltaTime;
-            if (distance < 1e-4f || step == 0f) { velocity = Vector3.zero; return; }
+            if (distance < 1e-4f) { velocity = Vector3.zero; return; }
             velocity = d / distance * speed;
+            if (step == 0f) return;
             transform.position = step >= distance ? new Vector3(destination.Value.x, destination.Value.y, pos.z) : pos + d / distance * step;
         }
     }

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from an empty world with the example's scenes registered, and drives them as the host
+/// does: typed commands and frames.
+/// </summary>
+public abstract class GameTest
+{
+    protected readonly StringWriter Log = new StringWriter();
+
+    protected GameTest()
+    {
+        Console.SetOut(Log);
+        Host.Reset();
+        Environment.SetEnvironmentVariable("MICROPHONE_WAV", null);
+        TitleManager.isFirst = true;
+        OptionData.currentVolume = OptionData.lastVolume = 1;
+        OptionData.currentloudnessSensibility = OptionData.lastloudnessSensibility = 50;
+        UnityEngine.Random.InitState(1);
+        Scenes.Register();
+    }
+
+    /// <summary>Opens the scene and runs its first few frames, before a player could act.</summary>
+    protected static void Load(string scene)
+    {
+        Host.LoadScene(scene);
+        Host.Step(5);
+    }
+
+    protected static void Type(params string[] lines)
+    {
+        foreach (var line in lines) Commands.Run(line);
+    }
+
+    protected static void Wait(float seconds) => Host.Step((int)Math.Round(seconds * 60));
+
+    protected static T One<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    protected static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
+
+    protected static void Place(Component c, float x, float y) => c.transform.position = new Vector3(x, y, c.transform.position.z);
+
+    protected static T Field<T>(object target, string name)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
+    }
+
+    /// <summary>A mono 16-bit WAV of a 440 Hz tone, for the microphone.</summary>
+    protected static string Wav(float amplitude, float seconds)
+    {
+        string path = Path.Combine(Path.GetTempPath(), $"mic-{amplitude}-{seconds}.wav");
+        int rate = 16000, n = (int)(rate * seconds);
+        using var w = new BinaryWriter(File.Create(path));
+        w.Write("RIFF"u8.ToArray()); w.Write(36 + n * 2); w.Write("WAVEfmt "u8.ToArray());
+        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+        w.Write("data"u8.ToArray()); w.Write(n * 2);
+        for (int i = 0; i < n; i++) w.Write((short)(amplitude * 32767 * Math.Sin(2 * Math.PI * 440 * i / rate)));
+        return path;
+    }
+}

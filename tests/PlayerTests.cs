@@ -1,0 +1,119 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+    static Player Player => One<Player>();
+
+    [Fact]
+    public void WalkingAndRunningLeaveAlternatingFootprintsWithWaves()
+    {
+        Load("GameScene");
+        var player = Player;
+        Vector3 start = player.transform.position;
+        Type("D 60");
+        Assert.Equal(start.x + 3, player.transform.position.x, 1);
+        Assert.Equal(1, player.leftPS.particleCount);
+        Assert.Equal(0, player.rightPS.particleCount);
+        Assert.Equal(Color.white, player.leftPS.main.startColor.color);
+        Assert.Equal(player.walkClip, player.footPrintAudio.clip);
+        Assert.True(player.footPrintAudio.isPlaying);
+        Assert.All(All<WaveParticle>(), p => Assert.Equal(0.6f, p.GetParticleVol()));
+
+        start = player.transform.position;
+        Type("W+A 60");
+        Assert.Equal(start.x - 3 / Mathf.Sqrt(2), player.transform.position.x, 1);
+        Assert.Equal(start.y + 3 / Mathf.Sqrt(2), player.transform.position.y, 1);
+        Assert.Equal(1, player.rightPS.particleCount);
+
+        player.playerHp = 2;
+        start = player.transform.position;
+        Type("wait 1", "LeftShift+DownArrow 60");
+        Assert.Equal(start.y - 5, player.transform.position.y, 1);
+        Assert.Equal(4, player.leftPS.particleCount + player.rightPS.particleCount);
+        Assert.Equal(player.runClip, player.footPrintAudio.clip);
+        Assert.Equal(Color.red, player.rightPS.main.startColor.color);
+        Assert.All(All<WaveParticle>(), p => Assert.Equal(0.8f, p.GetParticleVol()));
+    }
+
+    [Fact]
+    public void ALoudMicrophoneMakesWavesAndSilenceNone()
+    {
+        Load("GameScene");
+        Wait(0.5f);
+        Assert.Empty(All<WaveParticle>());
+
+        Environment.SetEnvironmentVariable("MICROPHONE_WAV", Wav(0.5f, 3));
+        Load("GameScene");
+        Wait(0.5f);
+        int waves = All<ParticlePosition>().Length;
+        Assert.InRange(waves, 15, 18);
+        Assert.Equal(12 * waves, All<WaveParticle>().Length);
+        Assert.All(All<WaveParticle>(), p => Assert.Equal(1f, p.GetParticleVol()));
+    }
+
+    [Fact]
+    public void EnemyContactHurtsKnocksBackAndEndsTheGameAtZero()
+    {
+        Load("GameScene");
+        var player = Player;
+        var minion = GameObject.Find("Minion");
+        Place(minion.transform, 9.8f, 9);
+        Host.Step();
+        Assert.Equal(2, player.playerHp);
+        Assert.True(player.GetComponent<Rigidbody2D>().velocity.x < 0, "knocked back away from the enemy");
+        Assert.NotNull(GameObject.Find("Canvas/DamagedEvent"));
+
+        Place(minion.transform, 30, 9);
+        Host.Step(10);
+        Vector3 before = player.transform.position;
+        Type("D 30");
+        Assert.True(player.transform.position.x - before.x > 3.5f, "hurt speed is 8");
+        Place(minion.transform, player.transform.position.x + 0.8f, player.transform.position.y);
+        Host.Step();
+        Assert.Equal(2, player.playerHp);
+
+        Place(minion.transform, 30, 9);
+        Wait(2f);
+        Assert.Null(GameObject.Find("Canvas/DamagedEvent"));
+        for (int hp = 1; hp >= 0; hp--)
+        {
+            Place(minion.transform, player.transform.position.x + 0.8f, player.transform.position.y);
+            Host.Step();
+            Assert.Equal(hp, player.playerHp);
+            Place(minion.transform, 30, 9);
+            Wait(1.2f);
+        }
+        Assert.NotNull(GameObject.Find("Canvas/GameOver"));
+        Assert.Equal(0, Time.timeScale);
+        Type("Escape");
+        Assert.Null(GameObject.Find("Canvas/Pause"));
+    }
+
+    [Fact]
+    public void WavesComeFromThePoolLightWallsAndGoBack()
+    {
+        Load("GameScene");
+        var pool = GameObject.Find("WaveParticlePool").transform;
+        Place(Player, 1.5f, 9);
+        Host.Step();
+        Assert.Equal(12, All<WaveParticle>().Length);
+        Assert.Single(All<ParticlePosition>());
+        Assert.Equal(100, pool.childCount);
+
+        Host.Step(10);
+        var light = Assert.Single(All<HitLight>());
+        Assert.Equal(0.6f, light.GetComponent<SpriteRenderer>().color.a);
+        Wait(0.3f);
+        Assert.True(light.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("FadeOut"));
+        Wait(0.7f);
+        Assert.Empty(All<HitLight>());
+        Assert.Empty(All<WaveParticle>());
+        Assert.Single(All<ParticlePosition>());
+        Wait(1.1f);
+        Assert.Empty(All<ParticlePosition>());
+        Assert.Equal(100, pool.childCount);
+    }
+}
