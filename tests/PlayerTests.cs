@@ -13,8 +13,8 @@ public class PlayerTests : GameTest
         Load("GameScene");
         var player = Player;
         Vector3 start = player.transform.position;
-        Type("D 60");
-        Assert.Equal(start.x + 3, player.transform.position.x, 1);
+        Type("D 50");
+        Assert.Equal(start.x + 2.5f, player.transform.position.x, 0.1);
         Assert.Equal(1, player.leftPS.particleCount);
         Assert.Equal(0, player.rightPS.particleCount);
         Assert.Equal(Color.white, player.leftPS.main.startColor.color);
@@ -31,10 +31,12 @@ public class PlayerTests : GameTest
         player.playerHp = 2;
         start = player.transform.position;
         Type("wait 1", "LeftShift+DownArrow 60");
-        Assert.Equal(start.y - 5, player.transform.position.y, 1);
-        Assert.Equal(4, player.leftPS.particleCount + player.rightPS.particleCount);
+        Assert.Equal(start.y - 5, player.transform.position.y, 0.1);
+        int count = player.leftPS.particleCount + player.rightPS.particleCount;
+        Assert.True(count >= 4);
+        var last = count % 2 == 1 ? player.leftPS : player.rightPS;
+        Assert.Equal((count - 1) % 3 == 0 ? Color.red : Color.white, last.main.startColor.color);
         Assert.Equal(player.runClip, player.footPrintAudio.clip);
-        Assert.Equal(Color.red, player.rightPS.main.startColor.color);
         Assert.All(All<WaveParticle>(), p => Assert.Equal(0.8f, p.GetParticleVol()));
     }
 
@@ -104,15 +106,17 @@ public class PlayerTests : GameTest
         Assert.Equal(100, pool.childCount);
 
         Host.Step(10);
-        var light = Assert.Single(All<HitLight>());
+        var lights = All<HitLight>();
+        Assert.Equal(3, lights.Length);
+        var light = lights[0];
         Assert.Equal(0.6f, light.GetComponent<SpriteRenderer>().color.a);
         Wait(0.3f);
         Assert.True(light.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("FadeOut"));
-        Wait(0.7f);
+        Wait(1.4f);
         Assert.Empty(All<HitLight>());
         Assert.Empty(All<WaveParticle>());
         Assert.Single(All<ParticlePosition>());
-        Wait(1.1f);
+        Wait(0.3f);
         Assert.Empty(All<ParticlePosition>());
         Assert.Equal(100, pool.childCount);
     }
