@@ -140,8 +140,7 @@ namespace UnityEngine.AI
             Vector3 pos = transform.position, d = destination.Value - pos;
             d.z = 0f;
             float distance = d.magnitude, step = speed * Time.deltaTime;
-            if (distance < 1e-4f) { velocity = Vector3.zero; return; }
-            velocity = d / distance * speed;
+            velocity = distance < 1e-3f ? Vector3.zero : d / distance * speed;
             if (step == 0f) return;
             transform.position = step >= distance ? new Vector3(destination.Value.x, destination.Value.y, pos.z) : pos + d / distance * step;
         }

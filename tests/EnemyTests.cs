@@ -32,18 +32,18 @@ public class EnemyTests : GameTest
         Load("GameScene");
         var minion = One<Minion>();
         Wait(3.5f);
-        Assert.Equal(new Vector3(39, 5, 0), minion.transform.position);
+        Assert.True(minion.transform.position == new Vector3(39, 5, 0));
         Assert.False(minion.GetComponent<AudioSource>().isPlaying);
-        Wait(9f);
-        Assert.Equal(51, minion.transform.position.x, 0.5);
+        Wait(11f);
+        Assert.Equal(51, minion.transform.position.x, 0.01);
 
         StepBeside(minion, 3, running: false);
         WaitFor(minion, EnemyState2D.Alert, 0.5f);
         Vector3 heard = minion.transform.position;
         Wait(2.5f);
-        Assert.Equal(heard, minion.transform.position);
+        Assert.True(heard == minion.transform.position, "turns to the sound first");
         Wait(1f);
-        Assert.NotEqual(heard, minion.transform.position);
+        Assert.True(heard != minion.transform.position, "then walks to it");
         Assert.True(minion.GetComponent<AudioSource>().isPlaying, "walk sound while moving");
         WaitFor(minion, EnemyState2D.Patrol, 5f);
 
@@ -62,7 +62,7 @@ public class EnemyTests : GameTest
 
         Place(minion, Player.transform.position.x + 5, Player.transform.position.y);
         Host.Step(2);
-        Assert.NotEmpty(All<WaveParticle>().Where(p => !p.GetParticleReact() || p.GetComponent<TrailRenderer>().startColor.r == 1 && p.GetComponent<TrailRenderer>().startColor.g == 0));
+        Assert.Contains(All<WaveParticle>(), p => p.GetComponent<TrailRenderer>().startColor == new Color(1, 0, 0, 0.1f));
     }
 
     [Fact]
@@ -100,6 +100,7 @@ public class EnemyTests : GameTest
     public void TheMimicPosesAsAnItemUntilDetectionAndPosesAgainWhenItLosesTheTarget()
     {
         Load("GameScene");
+        Wait(1f);
         var mimic = One<Mimic>();
         var body = mimic.boxCollider;
         Assert.Equal(LayerMask.NameToLayer("Default"), mimic.gameObject.layer);
