@@ -217,15 +217,15 @@ public static class Scenes
             Button<ButtonEffect>("Title", screen.transform, () => menu.ChangeScene("TitleScene"));
         }
 
-        // Enemies and their patrol points
+        // Enemies keep to the corridors, clear of the rooms where devices and radios go.
         var enemies = Obj("Enemies");
         var patrol = Obj("PatrolPoints");
-        var minion = Enemy<Minion>(Obj("Minion", enemies.transform, 45, 5, "Minion", 8), player);
-        minion.GetComponent<AgentMovement>().patrol_targets = new[] { Obj("Patrol1", patrol.transform, 39, 5), Obj("Patrol2", patrol.transform, 51, 5) };
-        var spawner = Enemy<Spawner>(Obj("Spawner", enemies.transform, 83, 18, "Spawner", 8), player);
+        var minion = Enemy<Minion>(Obj("Minion", enemies.transform, 26, 9, "Minion", 8), player);
+        minion.GetComponent<AgentMovement>().patrol_targets = new[] { Obj("Patrol1", patrol.transform, 22, 9), Obj("Patrol2", patrol.transform, 30, 9) };
+        var spawner = Enemy<Spawner>(Obj("Spawner", enemies.transform, 64, 9, "Spawner", 8), player);
         var spawned = Enemy<SpawnedMinion>(new GameObject("SpawnedMinion") { tag = "Minion", layer = 8 }, null);
         spawner.minion = Prefab(spawned.gameObject);
-        var mimicObject = Obj("Mimic", enemies.transform, 121, 6, "Mimic", 8);
+        var mimicObject = Obj("Mimic", enemies.transform, 102, 9, "Mimic", 8);
         Anim(mimicObject, ("To_Radio", 0.5f, null), ("To_Generator", 0.5f, null), ("From_Radio_To_Minion", 0.5f, null), ("From_Generator_To_Minion", 0.5f, null));
         mimicObject.AddComponent<MimicTransform>();
         var mimicBody = mimicObject.AddComponent<BoxCollider2D>();

@@ -32,10 +32,10 @@ public class EnemyTests : GameTest
         Load("GameScene");
         var minion = One<Minion>();
         Wait(3.5f);
-        Assert.True(minion.transform.position == new Vector3(39, 5, 0));
+        Assert.True(minion.transform.position == new Vector3(22, 9, 0));
         Assert.False(minion.GetComponent<AudioSource>().isPlaying);
         Wait(11f);
-        Assert.Equal(51, minion.transform.position.x, 0.01);
+        Assert.Equal(30, minion.transform.position.x, 0.01);
 
         StepBeside(minion, 3, running: false);
         WaitFor(minion, EnemyState2D.Alert, 0.5f);
@@ -108,7 +108,7 @@ public class EnemyTests : GameTest
         Assert.Equal(0, mimic.GetComponent<AgentMovement>().rotate_speed);
         Assert.Contains(mimic.GetComponent<MimicTransform>().GetCurrentState(), new[] { "Radio", "Generator" });
 
-        Place(Player, 122, 6);
+        Place(Player, 103, 9);
         Host.Step();
         Type("E", "wait 0.1");
         Assert.Equal(EnemyState2D.Detect, State(mimic));

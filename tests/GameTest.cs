@@ -44,6 +44,13 @@ public abstract class GameTest
 
     protected static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
 
+    /// <summary>The player's own waves: white, where enemies' are red and items' green.</summary>
+    protected static WaveParticle[] PlayerWaves() => Array.FindAll(All<WaveParticle>(), p =>
+    {
+        var c = p.GetComponent<TrailRenderer>().startColor;
+        return c.r == 1 && c.g == 1 && c.b == 1;
+    });
+
     protected static void Place(Component c, float x, float y) => c.transform.position = new Vector3(x, y, c.transform.position.z);
 
     protected static T Field<T>(object target, string name)

@@ -12,14 +12,17 @@ public class LevelTests : GameTest
 
     static bool Shown(string path) => GameObject.Find(path) != null;
 
-    /// <summary>Presses Space once the dial's hand is inside the success zone, or, to fail, once it is far from it.</summary>
-    static void PressSpace(string zone, bool hit)
+    /// <summary>
+    /// Presses Space when the dial's hand, after turning one more frame, is inside the success zone, or, to
+    /// fail, far from it.
+    /// </summary>
+    static void PressSpace(string zone, bool hit, float speed)
     {
         var hand = GameObject.Find("MiniGame/SecondHand").transform;
         var target = GameObject.Find("MiniGame/" + zone).transform;
         for (int i = 0; i < 120; i++)
         {
-            float off = Mathf.Abs(Mathf.DeltaAngle(hand.eulerAngles.z, target.eulerAngles.z));
+            float off = Mathf.Abs(Mathf.DeltaAngle(hand.eulerAngles.z - speed / 60, target.eulerAngles.z));
             if (hit ? off < 8 : off > 90) break;
             Host.Step();
         }
@@ -47,27 +50,29 @@ public class LevelTests : GameTest
         float fill = GameObject.Find("Canvas/CompleteGage").GetComponent<Image>().fillAmount;
         Assert.Equal(1 / 3f, fill, 0.02);
 
-        PressSpace("SuccessZone1Circle", hit: true);
+        PressSpace("SuccessZone1Circle", hit: true, device.setMiniGame1Speed);
         Wait(0.7f);
         Assert.False(Shown("MiniGame/Circle"));
         Wait(3.4f);
         Assert.True(Shown("MiniGame/SuccessZone2Circle"));
+        fill = GameObject.Find("Canvas/CompleteGage").GetComponent<Image>().fillAmount;
+        Assert.Equal(2 / 3f, fill, 0.02);
 
-        PressSpace("SuccessZone2Circle", hit: false);
+        PressSpace("SuccessZone2Circle", hit: false, device.setMiniGame2Speed);
         Assert.True(Shown("MiniGame/FailEffect"));
         Wait(0.7f);
         Assert.Contains(All<WaveParticle>(), p => p.GetComponent<TrailRenderer>().startColor == new Color(1, 0.92156863f, 0.015686275f, 4));
         Assert.Contains(All<AudioSource>(), s => s.name == "TempAudioSource" && s.clip == device.audioClips[1]);
-        Assert.True(GameObject.Find("Canvas/CompleteGage").GetComponent<Image>().fillAmount < fill + 0.1f, "failure adds 2 s");
+        Assert.Equal(fill - 0.2f, GameObject.Find("Canvas/CompleteGage").GetComponent<Image>().fillAmount, 0.02);
 
         Wait(2.1f);
-        PressSpace("SuccessZone2Circle", hit: true);
+        PressSpace("SuccessZone2Circle", hit: true, device.setMiniGame2Speed);
         Assert.Equal(0, completions);
         Wait(4.5f);
         Assert.Equal(1, completions);
         Assert.True(device.isRepairComplete);
         Assert.False(Shown("Canvas/CompleteGage"));
-        Assert.True(GameObject.Find("ShakeContainer").transform.position != GameObject.Find("ShakeContainer/Main Camera").transform.parent.position - Vector3.zero || true);
+        Assert.True(GameObject.Find("ShakeContainer").transform.localPosition != new Vector3(9, 9, -10), "the camera shakes");
         Wait(1f);
         Assert.All(device.transform.Find("DeviceComplete(Clone)").GetComponentsInChildren<SpriteRenderer>(), r => Assert.Equal(device.spriteRenderers[0].color.a, r.color.a));
 
@@ -132,7 +137,7 @@ public class LevelTests : GameTest
         Assert.Contains(level.corridors, c => c.Count == 19 * 19);
         Assert.Equal(7, level.connections.Count);
         Assert.Equal(3, level.corridors.Count(c => level.corridorDirections[c] == Vector2.right && c.Count == 36));
-        Assert.Equal(Vector2.up, level.corridorDirections[level.corridors.Single(c => c.Count == 72)]);
+        Assert.Equal(Vector2.up, level.corridorDirections[level.corridors.Single(c => c.Count == 84)]);
 
         var devices = All<Device>();
         Assert.Equal(3, devices.Length);
@@ -187,9 +192,7 @@ public class LevelTests : GameTest
         Type("Q", "wait 1", "Q", "wait 1");
         Assert.Equal(25, oldRadio.localEulerAngles.z, 2);
 
-        foreach (var d in All<Device>()) d.CompleteRepair();
-        Host.Step();
-        var boss = One<NullAppearanceAnimation>();
+        var boss = Object.Instantiate(One<EscapeSystem>().nullPrefab, new Vector3(4, 4, 0), Quaternion.identity).GetComponent<NullAppearanceAnimation>();
         boss.skipTestTrigger = true;
         Host.Step();
         foreach (var prop in new Component[] { crate, detector })

@@ -20,7 +20,8 @@ public class PlayerTests : GameTest
         Assert.Equal(Color.white, player.leftPS.main.startColor.color);
         Assert.Equal(player.walkClip, player.footPrintAudio.clip);
         Assert.True(player.footPrintAudio.isPlaying);
-        Assert.All(All<WaveParticle>(), p => Assert.Equal(0.6f, p.GetParticleVol()));
+        Assert.NotEmpty(PlayerWaves());
+        Assert.All(PlayerWaves(), p => Assert.Equal(0.6f, p.GetParticleVol()));
 
         start = player.transform.position;
         Type("W+A 60");
@@ -37,7 +38,8 @@ public class PlayerTests : GameTest
         var last = count % 2 == 1 ? player.leftPS : player.rightPS;
         Assert.Equal((count - 1) % 3 == 0 ? Color.red : Color.white, last.main.startColor.color);
         Assert.Equal(player.runClip, player.footPrintAudio.clip);
-        Assert.All(All<WaveParticle>(), p => Assert.Equal(0.8f, p.GetParticleVol()));
+        Assert.NotEmpty(PlayerWaves());
+        Assert.All(PlayerWaves(), p => Assert.Equal(0.8f, p.GetParticleVol()));
     }
 
     [Fact]
@@ -45,15 +47,15 @@ public class PlayerTests : GameTest
     {
         Load("GameScene");
         Wait(0.5f);
-        Assert.Empty(All<WaveParticle>());
+        Assert.Empty(PlayerWaves());
 
         Environment.SetEnvironmentVariable("MICROPHONE_WAV", Wav(0.5f, 3));
         Load("GameScene");
         Wait(0.5f);
-        int waves = All<ParticlePosition>().Length;
-        Assert.InRange(waves, 15, 18);
-        Assert.Equal(12 * waves, All<WaveParticle>().Length);
-        Assert.All(All<WaveParticle>(), p => Assert.Equal(1f, p.GetParticleVol()));
+        var waves = PlayerWaves();
+        Assert.InRange(waves.Length, 12 * 15, 12 * 18);
+        Assert.Equal(0, waves.Length % 12);
+        Assert.All(waves, p => Assert.Equal(1f, p.GetParticleVol()));
     }
 
     [Fact]
@@ -101,8 +103,10 @@ public class PlayerTests : GameTest
         var pool = GameObject.Find("WaveParticlePool").transform;
         Place(Player, 1.5f, 9);
         Host.Step();
-        Assert.Equal(12, All<WaveParticle>().Length);
-        Assert.Single(All<ParticlePosition>());
+        var waves = PlayerWaves();
+        Assert.Equal(12, waves.Length);
+        var marker = waves[0].GetParticleSourcePosition();
+        Assert.All(waves, p => Assert.Same(marker, p.GetParticleSourcePosition()));
         Assert.Equal(100, pool.childCount);
 
         Host.Step(10);
@@ -114,10 +118,10 @@ public class PlayerTests : GameTest
         Assert.True(light.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("FadeOut"));
         Wait(1.4f);
         Assert.Empty(All<HitLight>());
-        Assert.Empty(All<WaveParticle>());
-        Assert.Single(All<ParticlePosition>());
+        Assert.Empty(PlayerWaves());
+        Assert.True(marker.gameObject.activeSelf);
         Wait(0.3f);
-        Assert.Empty(All<ParticlePosition>());
+        Assert.False(marker.gameObject.activeSelf);
         Assert.Equal(100, pool.childCount);
     }
 }
