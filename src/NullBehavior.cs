@@ -62,7 +62,7 @@ public class NullBehavior : MonoBehaviour
 
     private Vector2 monsterFacingDirection; // 몬스터가 바라보는 방향
 
-    private CornerState nextCornerState = CornerState.None;
+    private CornerState nextCornerState = CornerState.FirstRun;
     private bool isUpdateCornerState = false;
 
     [Header("Move Settings(same Region)")]
