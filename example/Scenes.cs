@@ -44,7 +44,6 @@ public static class Scenes
 
         var start = Obj("StartCanvas");
         start.AddComponent<Canvas>();
-        Text("Notice", start.transform, "Use headphones and a microphone");
         var title = Obj("TitleCanvas", active: false);
         title.AddComponent<Canvas>();
         var popup = Obj("OptionsPopup", title.transform, active: false);
@@ -138,8 +137,6 @@ public static class Scenes
         var pauseSettings = Obj("Settings", pause.transform, active: false);
         var gameOver = Obj("GameOver", ui, active: false);
         var gameClear = Obj("GameClear", ui, active: false);
-        Text("Message", gameOver.transform, "GAME OVER");
-        Text("Message", gameClear.transform, "ESCAPED");
 
         var miniGame = Obj("MiniGame");
         foreach (var part in new[] { "Circle", "SecondHand", "SuccessZone1Circle", "SuccessZone2Circle", "Effect", "FailEffect", "Panel" })

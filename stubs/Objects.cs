@@ -46,7 +46,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -162,7 +161,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) =>
             Engine.StartCoroutine(this, (IEnumerator)Engine.Method(GetType(), methodName, 0).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void Invoke(string methodName, float time) =>
             Engine.invokes.Add(new Engine.Pending { owner = this, method = methodName, due = Time.time + time });
         public static void print(object message) => Debug.Log(message);

@@ -69,7 +69,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public GameObject gameObject => collider.attachedRigidbody != null ? collider.attachedRigidbody.gameObject : collider.gameObject;
         public Transform transform => gameObject.transform;
     }
@@ -77,7 +76,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
         public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
@@ -120,7 +118,7 @@ namespace UnityEngine
                 var b = c.bounds;
                 float near = 0f, far = distance;
                 if (!Slab(origin.x, d.x, b.min.x, b.max.x, ref near, ref far) || !Slab(origin.y, d.y, b.min.y, b.max.y, ref near, ref far)) continue;
-                if (near < best.distance) best = new RaycastHit2D { collider = c, distance = near, point = origin + d * near };
+                if (near < best.distance) best = new RaycastHit2D { collider = c, distance = near };
             }
             return best.collider != null ? best : default;
         }
@@ -169,8 +167,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Send(a, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                    Send(b, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                    Send(a, "OnCollisionEnter2D", new Collision2D { collider = b });
+                    Send(b, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
             }
             foreach (var (a, b) in touching.Where(p => !now.Contains(p)).ToList())
