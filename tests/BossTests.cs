@@ -74,9 +74,10 @@ public class BossTests : GameTest
         Assert.True(boss.transform.position.x > start.x + 3, "the hands turn the body, then walk it toward the player");
 
         Place(boss, 40, 18);
-        float facing = boss.transform.eulerAngles.z;
+        float facing = boss.transform.eulerAngles.z, neck = boss.transform.Find("Neck").localEulerAngles.z;
         Wait(1f);
         Assert.NotEqual(facing, boss.transform.eulerAngles.z);
+        Assert.NotEqual(neck, boss.transform.Find("Neck").localEulerAngles.z);
 
         Type("I");
         Assert.Equal(HandPositioner.MonsterState.MovingForward, hunt.leftHandPositioner.currentState);
