@@ -39,13 +39,13 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
+        /// <summary>The blank sprite is one unit square, so the bounds are the object's scale.</summary>
         public Bounds bounds
         {
             get
             {
-                Vector3 size = sprite != null ? sprite.bounds.size : Vector3.one, s = transform.lossyScale;
-                return new Bounds(transform.position, new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), 0));
+                Vector3 s = transform.lossyScale;
+                return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), 0));
             }
         }
     }
@@ -95,7 +95,6 @@ namespace UnityEngine
         {
             public string name, endEvent;
             public float length;
-            public bool loop;
         }
 
         public float speed = 1f;
@@ -105,8 +104,8 @@ namespace UnityEngine
         bool ended;
 
         /// <summary>Host call: a state of this animator, what it lasts, and the event sent when it ends.</summary>
-        public void AddState(string name, float length, string endEvent = null, bool loop = false) =>
-            states.Add(new State { name = name, length = length, endEvent = endEvent, loop = loop });
+        public void AddState(string name, float length, string endEvent = null) =>
+            states.Add(new State { name = name, length = length, endEvent = endEvent });
 
         public void Play(string stateName)
         {
@@ -123,7 +122,7 @@ namespace UnityEngine
         {
             if (current == null) return;
             normalizedTime += Time.deltaTime * speed / current.length;
-            if (normalizedTime >= 1f && !ended && !current.loop)
+            if (normalizedTime >= 1f && !ended)
             {
                 ended = true;
                 if (current.endEvent != null) Engine.SendToObject(gameObject, current.endEvent);
