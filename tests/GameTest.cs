@@ -62,17 +62,4 @@ public abstract class GameTest
         }
         throw new MissingFieldException(target.GetType().Name, name);
     }
-
-    /// <summary>A mono 16-bit WAV of a 440 Hz tone, for the microphone.</summary>
-    protected static string Wav(float amplitude, float seconds)
-    {
-        string path = Path.Combine(Path.GetTempPath(), $"mic-{amplitude}-{seconds}.wav");
-        int rate = 16000, n = (int)(rate * seconds);
-        using var w = new BinaryWriter(File.Create(path));
-        w.Write("RIFF"u8.ToArray()); w.Write(36 + n * 2); w.Write("WAVEfmt "u8.ToArray());
-        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-        w.Write("data"u8.ToArray()); w.Write(n * 2);
-        for (int i = 0; i < n; i++) w.Write((short)(amplitude * 32767 * Math.Sin(2 * Math.PI * 440 * i / rate)));
-        return path;
-    }
 }
