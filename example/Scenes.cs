@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Builds the scenes in code, as the editor's scene files would hold them, with the inspector values the
-/// scripts need. Art and sound are blank placeholders. Buttons and sliders are bound in Bindings.
+/// scripts need. Art and sound are blank placeholders. Buttons are bound in Bindings, sliders to their events.
 /// </summary>
 public static class Scenes
 {
@@ -468,7 +468,7 @@ public static class Scenes
     static Slider Slider(string name, Transform parent, Action onChange)
     {
         var slider = Obj(name, parent).AddComponent<Slider>();
-        Bindings[slider.gameObject] = onChange;
+        slider.onValueChanged += _ => onChange();
         return slider;
     }
 

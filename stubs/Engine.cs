@@ -217,7 +217,8 @@ namespace UnityEngine
             Time.deltaTime = FrameStep * Time.timeScale;
             Time.now += Time.deltaTime;
 
-            foreach (var c in Live()) if (c is MonoBehaviour && c.live && !c.started) { c.started = true; Send(c, "Start"); }
+            SceneManagement.SceneManager.Tick();
+            StartPending();
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f && Time.fixedDeltaTime > 0)
             {
@@ -236,9 +237,14 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done || c.owner == null);
             foreach (var c in Live()) c.Tick();
             Message("LateUpdate");
-            SceneManagement.SceneManager.Tick();
             Microphone.Tick(FrameStep);
             EndOfFrame();
+        }
+
+        /// <summary>Start for each live behaviour that has not had it, before its first Update.</summary>
+        internal static void StartPending()
+        {
+            foreach (var c in Live()) if (c is MonoBehaviour && c.live && !c.started) { c.started = true; Send(c, "Start"); }
         }
 
         static void EndOfFrame()
@@ -350,6 +356,8 @@ namespace UnityEngine
         {
             for (int i = 0; i < frames; i++) Engine.Frame();
         }
+        /// <summary>Runs the Start that objects activated since the last frame are owed, as Unity does before it delivers pointer events.</summary>
+        public static void StartPending() => Engine.StartPending();
         public static void Hold(params KeyCode[] held) => keys.UnionWith(held);
         public static void Release() => keys.Clear();
         public static void SetLayer(int index, string name) => LayerMask.names[index] = name;

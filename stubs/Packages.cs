@@ -30,7 +30,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene { name = activeScene };
         public static void LoadScene(string sceneName) => Engine.sceneToLoad = sceneName;
 
-        /// <summary>Progress rises by 0.1 a frame to 0.9; the scene loads once activation is allowed.</summary>
+        /// <summary>Progress rises by 0.1 a frame to 0.9; the scene loads in the frame after activation is allowed.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var op = new AsyncOperation { scene = sceneName };
@@ -71,7 +71,20 @@ namespace UnityEngine.UI
 
     public class Slider : Behaviour
     {
-        public float value;
+        float current;
+        /// <summary>Raised with the new value whenever it changes (the scene wires it to its scripts).</summary>
+        public event Events.UnityAction<float> onValueChanged;
+        public float value
+        {
+            get => current;
+            set
+            {
+                value = Mathf.Clamp01(value);
+                if (current == value) return;
+                current = value;
+                onValueChanged?.Invoke(value);
+            }
+        }
     }
 }
 

@@ -7,14 +7,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode2D { Force, Impulse }
+    public enum ForceMode2D { Impulse }
 
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        /// <summary>A body of unit mass: an impulse adds to the velocity at once, a force over one physics step.</summary>
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) =>
-            velocity += mode == ForceMode2D.Impulse ? force : force * Time.fixedDeltaTime;
+        /// <summary>A body of unit mass: an impulse adds to the velocity at once.</summary>
+        public void AddForce(Vector2 force, ForceMode2D mode) => velocity += force;
     }
 
     public class Collider2D : Behaviour
@@ -77,8 +76,6 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public float distance;
-        public Transform transform => collider != null ? collider.transform : null;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -88,15 +85,8 @@ namespace UnityEngine
         internal static readonly HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
         static (Collider2D, Collider2D) Key(Collider2D a, Collider2D b) => a.id < b.id ? (a, b) : (b, a);
-        public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore = true)
-        {
-            if (ignore) ignored.Add(Key(a, b)); else ignored.Remove(Key(a, b));
-        }
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
-        {
-            var key = a < b ? (a, b) : (b, a);
-            if (ignore) ignoredLayers.Add(key); else ignoredLayers.Remove(key);
-        }
+        public static void IgnoreCollision(Collider2D a, Collider2D b) => ignored.Add(Key(a, b));
+        public static void IgnoreLayerCollision(int a, int b) => ignoredLayers.Add(a < b ? (a, b) : (b, a));
 
         static IEnumerable<Collider2D> Query(int layerMask) =>
             Engine.colliders.Where(c => c.Active && (layerMask & (1 << c.gameObject.layer)) != 0).ToList();

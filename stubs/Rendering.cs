@@ -115,6 +115,9 @@ namespace UnityEngine
             ended = false;
         }
 
+        /// <summary>Host call: the name of the state it plays, or null.</summary>
+        public string stateName => current?.name;
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { normalizedTime = normalizedTime, state = current?.name };
 

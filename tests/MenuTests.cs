@@ -44,8 +44,10 @@ public class MenuTests : GameTest
         var text = One<LoadNextScene>().loadingText;
         Host.Step(3);
         Assert.Matches(@"^Loading \([1-8]0/100\)$", text.text);
-        for (int i = 0; i < 20 && SceneManager.GetActiveScene().name == "LoadingScene"; i++) Host.Step();
+        for (int i = 0; i < 20 && text.text != "Loading (100/100)"; i++) Host.Step();
+        Assert.Equal("LoadingScene", SceneManager.GetActiveScene().name);
         Assert.Equal("Loading (100/100)", text.text);
+        Host.Step();
         Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
     }
 
@@ -69,6 +71,15 @@ public class MenuTests : GameTest
     [Fact]
     public void PopupsOpenAndCloseAndOnlyPauseStopsTime()
     {
+        Load("GameScene");
+        var pause = One<PauseManager>().pause;
+        MenuManager.instance.LoadPopup(pause);
+        Assert.True(pause.activeInHierarchy);
+        Assert.Equal(0, Time.timeScale);
+        MenuManager.instance.ClosePopup(pause);
+        Assert.False(pause.activeInHierarchy);
+        Assert.Equal(1, Time.timeScale);
+
         TitleManager.isFirst = false;
         Load("TitleScene");
         Type("click Options");
@@ -76,14 +87,6 @@ public class MenuTests : GameTest
         Assert.Equal(1, Time.timeScale);
         Type("click Close");
         Assert.Null(GameObject.Find("OptionsPopup"));
-
-        var pause = new GameObject("Pause");
-        MenuManager.instance.ClosePopup(pause);
-        Assert.Equal(1, Time.timeScale);
-        MenuManager.instance.LoadPopup(pause);
-        Assert.Equal(0, Time.timeScale);
-        MenuManager.instance.ClosePopup(pause);
-        Assert.Equal(1, Time.timeScale);
 
         Assert.False(Commands.Run("click Exit"));
     }
@@ -95,7 +98,13 @@ public class MenuTests : GameTest
         Load("TitleScene");
         var option = One<Option>();
         var calculator = One<LoudnessCalculator>();
-        Type("click Options", "slide Volume 0.756", "slide Sensitivity 0.5");
+        Type("click Options");
+        Assert.Equal("100", option.volumeText.text);
+        Assert.Equal("50", option.micSensitivityText.text);
+        Type("slide Volume 1.5", "slide Sensitivity 1");
+        Assert.Equal(1f, option.volumeSlider.value);
+        Assert.Equal("100", option.micSensitivityText.text);
+        Type("slide Volume 0.756", "slide Sensitivity 0.5");
         Assert.Equal("75", option.volumeText.text);
         Assert.Equal("50", option.micSensitivityText.text);
 
@@ -105,7 +114,10 @@ public class MenuTests : GameTest
         Assert.Equal(20 * Math.Log10(0.756), db, 3);
         Assert.Equal(50.5f, calculator.currentloudnessSensibility);
 
-        Type("slide Volume 0.2", "slide Sensitivity 0.9", "click Cancel");
+        Type("slide Volume 0.2", "slide Sensitivity 0");
+        Assert.Equal("1", option.micSensitivityText.text);
+        Assert.Equal(1, OptionData.currentloudnessSensibility);
+        Type("click Cancel");
         Assert.Equal(0.756f, option.volumeSlider.value);
         Assert.Equal("75", option.volumeText.text);
         Assert.Equal(0.5f, option.sensitivitySlider.value, 4);
@@ -147,6 +159,9 @@ public class MenuTests : GameTest
         Wait(0.5f);
         var walk = GameObject.Find("Minion").GetComponent<AudioSource>();
         Assert.True(walk.isPlaying);
+        Type("Escape", "Escape");
+        Assert.Null(GameObject.Find("Pause"));
+        Assert.Equal(1, Time.timeScale);
 
         Type("Escape");
         Assert.NotNull(GameObject.Find("Pause"));

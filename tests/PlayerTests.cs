@@ -26,8 +26,8 @@ public class PlayerTests : GameTest
 
         start = player.transform.position;
         Type("W+A 60");
-        Assert.Equal(start.x - 3 / Mathf.Sqrt(2), player.transform.position.x, 1);
-        Assert.Equal(start.y + 3 / Mathf.Sqrt(2), player.transform.position.y, 1);
+        Assert.Equal(start.x - 3 / Math.Sqrt(2), player.transform.position.x, 1);
+        Assert.Equal(start.y + 3 / Math.Sqrt(2), player.transform.position.y, 1);
         Assert.Equal(1, player.rightPS.particleCount);
 
         player.playerHp = 2;

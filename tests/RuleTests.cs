@@ -189,24 +189,6 @@ public class DeviceRules : GameTest
     }
 }
 
-public class OptionRules : GameTest
-{
-    [Fact]
-    public void SensitivitySliderMapsOntoOneToAHundredAndBack()
-    {
-        TitleManager.isFirst = false;
-        OptionData.lastloudnessSensibility = 100;
-        Load("TitleScene");
-        var option = One<Option>();
-        Assert.Equal(1, option.sensitivitySlider.value);
-        Type("click Options", "slide Sensitivity 0");
-        Assert.Equal("1", option.micSensitivityText.text);
-        Assert.Equal(1, OptionData.currentloudnessSensibility);
-        Type("click Cancel");
-        Assert.Equal("100", option.micSensitivityText.text);
-    }
-}
-
 public class PoolRules : GameTest
 {
     [Fact]
@@ -237,10 +219,11 @@ public class MimicTransformRules : GameTest
     [Fact]
     public void OnlyAllowedShapeChangesArePlayed()
     {
-        var shape = new GameObject("Shape");
-        var animator = shape.AddComponent<Animator>();
-        foreach (var state in new[] { "To_Radio", "To_Generator", "From_Radio_To_Minion", "From_Generator_To_Minion" }) animator.AddState(state, 0.5f);
-        var change = shape.AddComponent<MimicTransform>();
+        Host.LoadScene("GameScene");
+        var mimic = One<Mimic>();
+        mimic.enabled = false;
+        var animator = mimic.GetComponent<Animator>();
+        var change = mimic.GetComponent<MimicTransform>();
         Host.Step();
 
         change.PlayFromRadioToMinion();
