@@ -280,6 +280,7 @@ public class EnemyState : MonoBehaviour
         if (target != null)
         {
             chasing_character = target;
+            seen_character = target;
             if (enemy != null)
             {
                 enemy.ChangeState(EnemyState2D.Detect);

@@ -67,11 +67,15 @@ public class EnemyStateRules : GameTest
         var near = Spawn(43, 18);
         var far = Spawn(40, 4);
         Host.Step();
-        chaser.GetComponent<EnemyState>().DetectWave(Sound(40, 20), 1);
+        var sound = Sound(40, 20);
+        chaser.GetComponent<EnemyState>().DetectWave(sound, 1);
         Wait(2.2f);
         Assert.Equal(EnemyState2D.Chase, State(chaser));
         Host.Step(2);
         Assert.Equal(EnemyState2D.Detect, State(near));
+        Wait(2.1f);
+        Assert.Equal(EnemyState2D.Chase, State(near));
+        Assert.Same(sound, near.GetComponent<AgentMovement>().follow_target);
         Assert.Equal(EnemyState2D.Patrol, State(far));
     }
 }
