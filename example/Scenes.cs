@@ -297,7 +297,7 @@ public static class Scenes
         g.AddComponent<Rigidbody2D>();
         Add<CircleCollider2D>(g, c => c.radius = 0.1f);
         g.AddComponent<TrailRenderer>();
-        Anim(g, ("FadeOut", 1f, "FadeAnimationEnd"));
+        g.AddComponent<Animator>().AddState("FadeOut", 1f, "FadeAnimationEnd", nameof(WaveParticle.animVol), 1f, 0f);
         return Prefab(g, typeof(WaveParticle), typeof(PooledObject));
     }
 

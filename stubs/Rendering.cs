@@ -1,7 +1,8 @@
 // Stand-in for Unity: rendering components hold data only; the host's `screen` command draws them as text.
-// The Animator plays the states the host gives it and sends each state's end event.
+// The Animator plays the states the host gives it, drives the one value a state names and sends each state's end event.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -93,8 +94,8 @@ namespace UnityEngine
     {
         public class State
         {
-            public string name, endEvent;
-            public float length;
+            public string name, endEvent, field;
+            public float length, from, to;
         }
 
         public float speed = 1f;
@@ -103,9 +104,12 @@ namespace UnityEngine
         float normalizedTime;
         bool ended;
 
-        /// <summary>Host call: a state of this animator, what it lasts, and the event sent when it ends.</summary>
-        public void AddState(string name, float length, string endEvent = null) =>
-            states.Add(new State { name = name, length = length, endEvent = endEvent });
+        /// <summary>
+        /// Host call: a state of this animator, what it lasts, the event sent when it ends, and the float field
+        /// of a script on its object that it drives from one value to another over its length, if any.
+        /// </summary>
+        public void AddState(string name, float length, string endEvent = null, string field = null, float from = 0f, float to = 0f) =>
+            states.Add(new State { name = name, length = length, endEvent = endEvent, field = field, from = from, to = to });
 
         public void Play(string stateName)
         {
@@ -125,10 +129,20 @@ namespace UnityEngine
         {
             if (current == null) return;
             normalizedTime += Time.deltaTime * speed / current.length;
+            if (current.field != null) Drive(current, Mathf.Lerp(current.from, current.to, normalizedTime));
             if (normalizedTime >= 1f && !ended)
             {
                 ended = true;
                 if (current.endEvent != null) Engine.SendToObject(gameObject, current.endEvent);
+            }
+        }
+
+        void Drive(State state, float value)
+        {
+            foreach (var script in GetComponents<MonoBehaviour>())
+            {
+                var field = script.GetType().GetField(state.field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field?.FieldType == typeof(float)) { field.SetValue(script, value); return; }
             }
         }
     }

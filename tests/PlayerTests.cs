@@ -22,7 +22,7 @@ public class PlayerTests : GameTest
         Assert.Equal(player.walkClip, player.footPrintAudio.clip);
         Assert.True(player.footPrintAudio.isPlaying);
         Assert.NotEmpty(PlayerWaves());
-        Assert.All(PlayerWaves(), p => Assert.Equal(0.6f, p.GetParticleVol()));
+        Assert.All(PlayerWaves(), p => Assert.Equal(0.6f, p.GetComponent<TrailRenderer>().startColor.a));
 
         start = player.transform.position;
         Type("W+A 60");
@@ -40,7 +40,7 @@ public class PlayerTests : GameTest
         Assert.Equal((count - 1) % 3 == 0 ? Color.red : Color.white, last.main.startColor.color);
         Assert.Equal(player.runClip, player.footPrintAudio.clip);
         Assert.NotEmpty(PlayerWaves());
-        Assert.All(PlayerWaves(), p => Assert.Equal(0.8f, p.GetParticleVol()));
+        Assert.All(PlayerWaves(), p => Assert.Equal(0.8f, p.GetComponent<TrailRenderer>().startColor.a));
     }
 
     [Fact]
@@ -66,7 +66,7 @@ public class PlayerTests : GameTest
         var waves = PlayerWaves();
         Assert.InRange(waves.Length, 12 * 15, 12 * 18);
         Assert.Equal(0, waves.Length % 12);
-        Assert.All(waves, p => Assert.Equal(1f, p.GetParticleVol()));
+        Assert.All(waves, p => Assert.Equal(1f, p.GetComponent<TrailRenderer>().startColor.a));
     }
 
     [Fact]
@@ -121,10 +121,11 @@ public class PlayerTests : GameTest
         Assert.Equal(100, pool.childCount);
 
         Host.Step(10);
-        var lights = All<HitLight>();
+        var lights = All<HitLight>().OrderBy(l => Mathf.Abs(l.transform.position.y - 9)).Select(l => l.GetComponent<SpriteRenderer>()).ToArray();
         Assert.Equal(3, lights.Length);
         var light = lights[0];
-        Assert.Equal(0.6f, light.GetComponent<SpriteRenderer>().color.a);
+        Assert.InRange(light.color.a, 0.1f, 0.59f);
+        Assert.True(lights[1].color.a < light.color.a, "the wave has faded further where it lights a wall further away");
         Wait(0.3f);
         Assert.True(light.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("FadeOut"));
         Wait(1.4f);
@@ -134,5 +135,11 @@ public class PlayerTests : GameTest
         Wait(0.3f);
         Assert.False(marker.gameObject.activeSelf);
         Assert.Equal(100, pool.childCount);
+
+        Place(Player, 9, 7.4f);
+        Host.Step();
+        Assert.Equal(12, PlayerWaves().Length);
+        Wait(1f);
+        Assert.Empty(All<HitLight>());
     }
 }
