@@ -142,12 +142,14 @@ public static class Scenes
         foreach (var part in new[] { "Circle", "SecondHand", "SuccessZone1Circle", "SuccessZone2Circle", "Effect", "FailEffect", "Panel" })
             Image(part, miniGame.transform, Color.white);
 
-        var camera = Obj("Main Camera");
-        camera.transform.position = new Vector3(9, 9, -10);
+        // The rig follows; the camera under it shakes (CameraShake puts its container between the two).
+        var rig = Obj("CameraRig", x: 9, y: 9);
+        rig.AddComponent<CameraFollow>();
+        var camera = Obj("Main Camera", rig.transform);
+        camera.transform.localPosition = new Vector3(0, 0, -10);
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>().orthographicSize = 8f;
         camera.AddComponent<CameraShake>();
-        camera.AddComponent<CameraFollow>();
 
         var door = Obj("Door", x: 9, y: -22);
         for (int i = 1; i <= 3; i++) Sprite(Obj("Door" + i, door.transform, 0, 8 - 4 * i), new Color(0.4f, 0.3f, 0.2f)).transform.localScale = new Vector3(3, 0.5f, 1);

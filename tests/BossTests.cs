@@ -24,7 +24,7 @@ public class BossTests : GameTest
         var boss = SpawnBoss();
         var camera = Camera.main;
         Host.Step();
-        Assert.True(Vector2.Distance(new Vector2(4, 4), camera.transform.position) < 0.01f, "the camera is on the boss");
+        Assert.True(Vector2.Distance(new Vector2(4, 4), camera.transform.position) <= 0.2f, "the camera is on the boss, shaking at most 0.2");
         Assert.Equal(8, camera.orthographicSize);
         Assert.Equal(0, Alpha(boss, "Head"));
         Assert.Equal("Untagged", boss.tag);
@@ -52,7 +52,7 @@ public class BossTests : GameTest
         Assert.True(boss.IsReady);
         Assert.All(boss.GetComponentsInChildren<Transform>(), t => Assert.Equal("BossNull", t.tag));
         Host.Step();
-        Assert.True(Vector2.Distance(Player.transform.position, camera.transform.position) < 0.01f, "the camera is back on the player");
+        Assert.True(Vector2.Distance(Player.transform.position, camera.transform.position) <= 0.5f, "the camera is back on the player, shaking at most 0.5");
         Assert.False(One<EscapeSystem>().nullAnimationPlaying);
     }
 

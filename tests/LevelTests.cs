@@ -72,9 +72,13 @@ public class LevelTests : GameTest
         Assert.Equal(1, completions);
         Assert.True(device.isRepairComplete);
         Assert.False(Shown("Canvas/CompleteGage"));
-        Assert.True(GameObject.Find("ShakeContainer").transform.localPosition != new Vector3(9, 9, -10), "the camera shakes");
+        Vector2 view = Camera.main.transform.position;
+        Assert.True(view != (Vector2)Player.transform.position, "the camera shakes around the player");
         Wait(1f);
         Assert.All(device.transform.Find("DeviceComplete(Clone)").GetComponentsInChildren<SpriteRenderer>(), r => Assert.Equal(device.spriteRenderers[0].color.a, r.color.a));
+        Wait(3.5f);
+        view = Camera.main.transform.position;
+        Assert.True(view == (Vector2)Player.transform.position, "and comes back onto it");
 
         Type("E", "wait 1");
         Assert.Equal(1, completions);
@@ -256,6 +260,14 @@ public class LevelTests : GameTest
         Wait(0.5f);
         Assert.True(container.localPosition == rest);
         Assert.True(container.localRotation == Quaternion.identity);
+
+        Load("GameScene");
+        Assert.Single(All<Camera>());
+        Type("D 30");
+        Assert.True((Vector2)Camera.main.transform.position == (Vector2)Player.transform.position, "a new scene's camera follows its player");
+        CameraShake.Instance.StartShake(0.5f, 1f);
+        Host.Step(10);
+        Assert.True((Vector2)Camera.main.transform.position != (Vector2)Player.transform.position, "a new scene's camera shakes around its player");
     }
 
     [Fact]
