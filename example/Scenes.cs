@@ -152,7 +152,12 @@ public static class Scenes
         camera.AddComponent<CameraShake>();
 
         var door = Obj("Door", x: 9, y: -22);
-        for (int i = 1; i <= 3; i++) Sprite(Obj("Door" + i, door.transform, 0, 8 - 4 * i), new Color(0.4f, 0.3f, 0.2f)).transform.localScale = new Vector3(3, 0.5f, 1);
+        for (int i = 1; i <= 3; i++)
+        {
+            var part = Sprite(Obj("Door" + i, door.transform, 0, 8 - 4 * i), new Color(0.4f, 0.3f, 0.2f)).gameObject;
+            part.transform.localScale = new Vector3(3, 0.5f, 1);
+            part.AddComponent<BoxCollider2D>();
+        }
         var clearZone = Obj("ClearZone", x: 9, y: -29);
         Add<BoxCollider2D>(clearZone, c => { c.isTrigger = true; c.size = new Vector2(3, 1); });
         Add<ClearZoneTrigger>(clearZone, c => c.gameClear = gameClear);
@@ -297,7 +302,7 @@ public static class Scenes
     {
         var g = new GameObject("WaveParticle") { tag = "WaveParticle", layer = 10 };
         g.AddComponent<Rigidbody2D>();
-        Add<CircleCollider2D>(g, c => c.radius = 0.1f);
+        Add<CircleCollider2D>(g, c => { c.radius = 0.1f; c.sharedMaterial = new PhysicsMaterial2D { bounciness = 1 }; });
         g.AddComponent<TrailRenderer>();
         g.AddComponent<Animator>().AddState("FadeOut", 1f, "FadeAnimationEnd", nameof(WaveParticle.animVol), 1f, 0f);
         return Prefab(g, typeof(WaveParticle), typeof(PooledObject));

@@ -1,6 +1,6 @@
-// Stand-in for Unity: plain 2D physics. Colliders are axis-aligned boxes; bodies move by their velocity;
-// overlaps that begin send trigger or collision messages, overlaps that end send trigger exits. Nothing is
-// pushed apart.
+// Stand-in for Unity: plain 2D physics. Colliders are axis-aligned boxes; bodies move by their velocity and
+// go back from a solid collider with no body that they run into; overlaps that begin send trigger or
+// collision messages, overlaps that end send trigger exits.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +22,7 @@ namespace UnityEngine
         internal readonly int id = ++count;
         public bool isTrigger;
         public Vector2 offset;
+        public PhysicsMaterial2D sharedMaterial;
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         internal virtual Vector2 HalfSize() => Vector2.zero;
         internal bool Active => !destroyed && enabled && gameObject.activeInHierarchy;
@@ -63,6 +64,12 @@ namespace UnityEngine
             float r = radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
             return new Vector2(r, r);
         }
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        /// <summary>How much of its speed into a collider a body keeps, turned back: 0 stops, 1 bounces whole.</summary>
+        public float bounciness;
     }
 
     public class Collision2D
@@ -125,11 +132,51 @@ namespace UnityEngine
         static bool Overlaps(Bounds a, Bounds b) =>
             a.min.x < b.max.x && a.max.x > b.min.x && a.min.y < b.max.y && a.max.y > b.min.y;
 
+        static bool Ignored(Collider2D a, Collider2D b)
+        {
+            int la = a.gameObject.layer, lb = b.gameObject.layer;
+            return ignored.Contains(Key(a, b)) || ignoredLayers.Contains(la < lb ? (la, lb) : (lb, la));
+        }
+
+        /// <summary>
+        /// A body moves by its velocity. Where a solid collider of its own comes to overlap a solid collider that
+        /// has no body, and did not before, the body goes back to where it was, its velocity into that collider is
+        /// dropped or turned back as far as its collider bounces, and the two count as touching.
+        /// </summary>
+        static void Move(Rigidbody2D body, float dt, List<(Collider2D collider, Bounds box)> walls, HashSet<(Collider2D, Collider2D)> blocked)
+        {
+            var solids = body.GetComponentsInChildren<Collider2D>().Where(c => c.Active && !c.isTrigger && c.attachedRigidbody == body).ToList();
+            var before = solids.Select(c => c.bounds).ToList();
+            Vector3 from = body.transform.position;
+            body.transform.position += (Vector3)(body.velocity * dt);
+            Vector2 v = body.velocity;
+            bool hit = false, backX = false, backY = false;
+            float bounce = 0f;
+            for (int i = 0; i < solids.Count; i++)
+            {
+                var after = solids[i].bounds;
+                foreach (var (wall, box) in walls)
+                {
+                    if (!Overlaps(after, box) || Overlaps(before[i], box) || Ignored(solids[i], wall)) continue;
+                    hit = true;
+                    blocked.Add(Key(solids[i], wall));
+                    backX |= (v.x > 0 && before[i].max.x <= box.min.x) || (v.x < 0 && before[i].min.x >= box.max.x);
+                    backY |= (v.y > 0 && before[i].max.y <= box.min.y) || (v.y < 0 && before[i].min.y >= box.max.y);
+                    if (solids[i].sharedMaterial != null) bounce = solids[i].sharedMaterial.bounciness;
+                }
+            }
+            if (!hit) return;
+            body.transform.position = from;
+            body.velocity = new Vector2(backX ? -v.x * bounce : v.x, backY ? -v.y * bounce : v.y);
+        }
+
         /// <summary>One physics step: bodies move, then overlaps that began or ended send their messages.</summary>
         internal static void Step(float dt)
         {
+            var walls = Engine.colliders.Where(c => c.Active && !c.isTrigger && c.attachedRigidbody == null).Select(c => (c, c.bounds)).ToList();
+            var blocked = new HashSet<(Collider2D, Collider2D)>();
             foreach (var body in Object.FindObjectsOfType<Rigidbody2D>())
-                if (body.velocity != Vector2.zero) body.transform.position += (Vector3)(body.velocity * dt);
+                if (body.velocity != Vector2.zero) Move(body, dt, walls, blocked);
 
             var active = Engine.colliders.Where(c => c.Active).ToList();
             var boxes = active.Select(c => c.bounds).ToArray();
@@ -142,12 +189,10 @@ namespace UnityEngine
                 {
                     if (i == j || (bodies[j] != null && j < i) || bodies[i] == bodies[j]) continue;
                     if (!Overlaps(boxes[i], boxes[j])) continue;
-                    var key = Key(active[i], active[j]);
-                    int la = active[i].gameObject.layer, lb = active[j].gameObject.layer;
-                    if (ignored.Contains(key) || ignoredLayers.Contains(la < lb ? (la, lb) : (lb, la))) continue;
-                    now.Add(key);
+                    if (!Ignored(active[i], active[j])) now.Add(Key(active[i], active[j]));
                 }
             }
+            now.UnionWith(blocked);
             foreach (var (a, b) in now.Where(p => !touching.Contains(p)).ToList())
             {
                 if (a.isTrigger || b.isTrigger)

@@ -98,6 +98,11 @@ public class LevelTests : GameTest
     public void FinishedDevicesOpenTheDoorsAndSpawnTheBossAndTheClearZoneEndsTheGame()
     {
         Load("GameScene");
+        Type("S+LeftShift 456");
+        Assert.InRange(Player.transform.position.y, -17.5f, -17f);
+        Assert.False(Shown("Canvas/GameClear"), "the closed doors stop the player");
+        Place(Player, 9, 9);
+
         var devices = All<Device>();
         var door1 = GameObject.Find("Door/Door1").transform;
         Vector3 closed = door1.localPosition;
@@ -121,8 +126,7 @@ public class LevelTests : GameTest
         Wait(4.1f);
         Assert.Equal(0, GameObject.Find("Door/Door3").transform.localScale.x);
 
-        Place(Player, 9, -29);
-        Host.Step();
+        Type("S+LeftShift 456");
         Assert.True(Shown("Canvas/GameClear"));
         Assert.Equal(0, Time.timeScale);
         Assert.True(PauseManager.instance.isGameOver);

@@ -121,6 +121,7 @@ public class PlayerTests : GameTest
         Assert.Equal(100, pool.childCount);
 
         Host.Step(10);
+        Assert.All(waves, p => Assert.True(p.transform.position.x > -0.5f, "the ring turns back at the hall's west wall"));
         var lights = All<HitLight>().OrderBy(l => Mathf.Abs(l.transform.position.y - 9)).Select(l => l.GetComponent<SpriteRenderer>()).ToArray();
         Assert.Equal(3, lights.Length);
         var light = lights[0];
