@@ -352,6 +352,7 @@ public static class Scenes
         Sprite(g, new Color(0.1f, 0.9f, 0.1f));
         Add<BoxCollider2D>(g, c => { c.isTrigger = true; c.size = new Vector2(3, 3); });
         var source = Source(g);
+        source.loop = true;
         return Prefab(Add<RadioItem>(g, r => { r._audioSource = source; r._audioClip = Clip("Static", 2); }).gameObject);
     }
 

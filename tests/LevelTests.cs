@@ -170,7 +170,7 @@ public class LevelTests : GameTest
         var radio = All<RadioItem>()[0];
         var knob = radio.transform.GetChild(0);
         Beside(radio);
-        Type("wait 0.1", "E", "wait 1");
+        Type("wait 0.1", "E", "wait 3");
         Assert.True(radio._audioSource.isPlaying);
         Assert.Equal(25, knob.localEulerAngles.z, 2);
         var green = new Color(26f / 255f, 253f / 255, 4f / 255, 0.4f);
