@@ -32,7 +32,7 @@ namespace UnityEngine
             get
             {
                 Vector2 h = HalfSize();
-                float a = transform.eulerAngles.z * Mathf.Deg2Rad, c = Math.Abs(Mathf.Cos(a)), s = Math.Abs(Mathf.Sin(a));
+                float a = this is CircleCollider2D ? 0f : transform.eulerAngles.z * Mathf.Deg2Rad, c = Math.Abs(Mathf.Cos(a)), s = Math.Abs(Mathf.Sin(a));
                 Vector3 center = transform.TransformPoint(offset);
                 return new Bounds(new Vector3(center.x, center.y, 0), new Vector3(2 * (c * h.x + s * h.y), 2 * (s * h.x + c * h.y), 0));
             }
