@@ -104,6 +104,7 @@ public static class Commands
             string rotation = Mathf.Abs(turn) >= 0.05f ? $" rotation {turn:F1}" : "";
             text.AppendLine($"{Path(t)} ({p.x:F1}, {p.y:F1}){rotation}{shows}");
         }
+        if (Scenes.Mixer.GetFloat("SFXMaster", out float decibels)) text.AppendLine($"Mixer SFXMaster {decibels:F1} dB");
         return text.ToString();
     }
 
