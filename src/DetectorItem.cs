@@ -17,6 +17,7 @@ public class DetectorItem : WavableObject
     bool isOn;
     bool isMasking; // 마스킹 중인지 체크
     Coroutine maskCoroutine; // 마스킹 코루틴
+    Coroutine fadeCoroutine; // 마스킹 중 실행되는 페이드 코루틴
 
     void Start()
     {
@@ -52,6 +53,7 @@ public class DetectorItem : WavableObject
             if (isMasking)
             {
                 StopCoroutine(maskCoroutine); // 기존 코루틴 중지
+                StopCoroutine(fadeCoroutine);
             }
             maskCoroutine = StartCoroutine(FadeInAndOutMask());
         }
@@ -61,21 +63,22 @@ public class DetectorItem : WavableObject
             if (isMasking && maskCoroutine != null)
             {
                 StopCoroutine(maskCoroutine); // 기존 코루틴 중지
+                StopCoroutine(fadeCoroutine);
             }
             maskCoroutine = StartCoroutine(FadeOutAndDisable());
         }
     }
 
     /// <summary>
-    /// Shows the detector fully opaque and then fades it out over fadeDuration. It ends by
-    /// deactivating the GameObject, so it stops reacting to triggers.
+    /// Fades the detector out from its current alpha over fadeDuration. It ends by deactivating
+    /// the GameObject, so it stops reacting to triggers.
     /// </summary>
     private IEnumerator FadeOutAndDisable()
     {
         isMasking = false; // 마스킹 상태 초기화
 
         // SpriteRenderer의 알파 값을 0으로 페이드 아웃
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return StartCoroutine(Fade(spriteRenderers[0].color.a, 0f, fadeDuration));
 
         // 게임 오브젝트 비활성화
         gameObject.SetActive(false);
@@ -119,13 +122,13 @@ public class DetectorItem : WavableObject
         float fadeInDuration = fadeDuration * (1f - startAlpha); // 현재 알파값에 따라 Fade Duration 조정
 
         // 현재 알파값에서 1로 페이드 인
-        yield return StartCoroutine(Fade(startAlpha, 1f, fadeInDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(startAlpha, 1f, fadeInDuration));
 
         // 일정 시간 유지
         yield return new WaitForSeconds(activeDuration);
 
         // 1에서 0으로 페이드 아웃
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(1f, 0f, fadeDuration));
 
         isMasking = false; // 마스킹 완료
     }

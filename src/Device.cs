@@ -73,6 +73,7 @@ public class Device : AudioObject
     private readonly float activeDuration = 3f;
     private bool isMasking = false;
     private Coroutine maskCoroutine;
+    private Coroutine fadeCoroutine;
 
     // -----------------------------
 
@@ -460,6 +461,7 @@ public class Device : AudioObject
             if (isMasking && maskCoroutine != null)
             {
                 StopCoroutine(maskCoroutine);
+                StopCoroutine(fadeCoroutine);
             }
 
             // 코루틴 시작
@@ -596,6 +598,7 @@ public class Device : AudioObject
                 if (isMasking)
                 {
                     StopCoroutine(maskCoroutine);
+                    StopCoroutine(fadeCoroutine);
                 }
 
                 maskCoroutine = StartCoroutine(FadeInAndOutMask());
@@ -611,7 +614,7 @@ public class Device : AudioObject
         // Scales the fade-in time by the remaining distance; at alpha 0.5 it takes 0.15 s instead
         // of 0.3 s.
         float actualFadeDuration = fadeDuration * (1 - startAlpha);
-        yield return StartCoroutine(Fade(startAlpha, 1f, actualFadeDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(startAlpha, 1f, actualFadeDuration));
 
         float elapsedActiveTime = 0f;
         while (elapsedActiveTime < activeDuration)
@@ -626,7 +629,7 @@ public class Device : AudioObject
             yield return null;
         }
 
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(1f, 0f, fadeDuration));
         isMasking = false;
     }
 
@@ -670,7 +673,7 @@ public class Device : AudioObject
     {
         // Cleared so a later collision does not stop this coroutine through the isMasking check.
         isMasking = false;
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return StartCoroutine(Fade(spriteRenderers[0].color.a, 0f, fadeDuration));
 
         gameObject.SetActive(false);
     }

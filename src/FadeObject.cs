@@ -19,6 +19,8 @@ public class FadeObject : MonoBehaviour
 
     private Coroutine maskCoroutine;
 
+    private Coroutine fadeCoroutine;
+
     void Start()
     {
         SetAlpha(0f);
@@ -33,11 +35,12 @@ public class FadeObject : MonoBehaviour
 
             if (waveParticle.GetParticleVol() > 0.1f)
             {
-                // Restarting replaces the running mask, so repeated hits extend the visible time
-                // instead of stacking fades.
+                // Restarting replaces the running mask and its fade, so repeated hits extend the
+                // visible time instead of stacking fades.
                 if (isMasking)
                 {
                     StopCoroutine(maskCoroutine);
+                    StopCoroutine(fadeCoroutine);
                 }
                 maskCoroutine = StartCoroutine(FadeInAndOutMask());
             }
@@ -53,6 +56,7 @@ public class FadeObject : MonoBehaviour
             if (isMasking && maskCoroutine!=null)
             {
                 StopCoroutine(maskCoroutine);
+                StopCoroutine(fadeCoroutine);
             }
             maskCoroutine = StartCoroutine(FadeOutAndDisable());
         }
@@ -61,7 +65,7 @@ public class FadeObject : MonoBehaviour
     IEnumerator FadeOutAndDisable()
     {
         isMasking = false;
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return StartCoroutine(Fade(spriteRenderers[0].color.a, 0f, fadeDuration));
 
         gameObject.SetActive(false);
     }
@@ -76,9 +80,9 @@ public class FadeObject : MonoBehaviour
         // Fade-in is shortened by how visible it already is: alpha 0.5 gives 0.15 s.
         float fadeInDuration = fadeDuration * (1f - startAlpha);
 
-        yield return StartCoroutine(Fade(startAlpha, 1f, fadeInDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(startAlpha, 1f, fadeInDuration));
         yield return new WaitForSeconds(activeDuration);
-        yield return StartCoroutine(Fade(1f, 0f, fadeDuration));
+        yield return fadeCoroutine = StartCoroutine(Fade(1f, 0f, fadeDuration));
 
         isMasking = false;
     }

@@ -71,10 +71,10 @@ public class RadioItem : WavableObject
             SpawnWaveParticles(0.4f);
         }
 
-        if (isRotating)
+        // Without a child transform (Start only logs a warning) there is nothing to turn.
+        if (isRotating && childTransform != null)
         {
             float targetZ = isTargetDirection ? targetAngle : 0f; // 현재 회전 방향에 따른 최종 각도 설정
-            // This needs a child transform. Start only logs a warning when none exists.
             // MoveTowardsAngle below takes the shorter way round 360. At 30°/s, turning 25° takes
             // about 0.83 s.
             float currentZ = childTransform.localEulerAngles.z;

@@ -50,6 +50,7 @@ public class WaveParticle : MonoBehaviour
     public void Launch(Vector2 direction, float v, Color c, bool b, bool r, Transform p, bool lightable)
     {
         initialVolume = v;
+        currentvol = v;
         bouncable = b;
         doReact = r;
         isLightWall = lightable;

@@ -274,3 +274,48 @@ public class CrawlerRules : GameTest
         Assert.Null(GameObject.Find("Crawler(Clone)"));
     }
 }
+
+public class RevealRules : GameTest
+{
+    /// <summary>Sends one loud wave particle at the target from 1.5 units to its left.</summary>
+    static void Ring(Component target)
+    {
+        var particle = ObjectPoolManager.pm.SpawnFromPool("WaveParticle", target.transform.position - new Vector3(1.5f, 0, 0), Quaternion.identity);
+        particle.GetComponent<WaveParticle>().Launch(Vector2.right, 1, Color.white, true, false, particle.transform, false);
+    }
+
+    /// <summary>Reveals the target, waits until its fade-out has begun, then reveals it again.</summary>
+    static void RingDuringTheFadeOut(Component target, SpriteRenderer sprite)
+    {
+        Ring(target);
+        Wait(0.5f);
+        Assert.Equal(1, sprite.color.a);
+        for (int i = 0; i < 4 * 60 && sprite.color.a >= 1; i++) Host.Step();
+        Assert.True(sprite.color.a < 1);
+        Ring(target);
+        Wait(0.5f);
+    }
+
+    [Fact]
+    public void ALoudWaveDuringTheFadeOutShowsThePropAgainAndTheBossFadesItFromWhereItIs()
+    {
+        Load("GameScene");
+        var crate = One<FadeObject>();
+        RingDuringTheFadeOut(crate, crate.spriteRenderers[0]);
+        Assert.Equal(1, crate.spriteRenderers[0].color.a);
+        var device = All<Device>()[0];
+        RingDuringTheFadeOut(device, device.spriteRenderers[0]);
+        Assert.Equal(1, device.spriteRenderers[0].color.a);
+
+        Wait(4f);
+        Assert.Equal(0, crate.spriteRenderers[0].color.a);
+        var boss = Object.Instantiate(One<EscapeSystem>().nullPrefab, new Vector3(4, 4, 0), Quaternion.identity).GetComponent<NullAppearanceAnimation>();
+        boss.skipTestTrigger = true;
+        Host.Step();
+        Place(boss, crate.transform.position.x, crate.transform.position.y);
+        Host.Step();
+        Assert.Equal(0, crate.spriteRenderers[0].color.a);
+        Wait(0.5f);
+        Assert.False(crate.gameObject.activeSelf);
+    }
+}
