@@ -213,7 +213,7 @@ public class AgentMovement : MonoBehaviour
 
     void UpdateFollow()
     {
-        Vector3 target = follow_target ? follow_target.position : last_seen_pos;
+        Vector3 target = follow_target ? follow_target.position : transform.position;
 
         agent.speed = run_speed;
         if (follow_target == null) //Forget about the player

@@ -182,7 +182,7 @@ public class EnemyState : MonoBehaviour
                 enemy.ChangeState(EnemyState2D.Confused);
             }
 
-            if (seen_character == null)
+            if (seen_character == null && enemy.GetState() == EnemyState2D.Chase)
             {
                 enemy.ChangeState(EnemyState2D.Confused);
             }

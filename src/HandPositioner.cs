@@ -340,7 +340,7 @@ public class HandPositioner : AudioObject
                     float targetRotationZ = initialSpineRotationZ + (isLeftHand ? rotationOffset : -rotationOffset);
 
                     // 현재 각도에서 목표 각도로 선형 보간
-                    float newRotationZ = Mathf.Lerp(spine.transform.localEulerAngles.z, targetRotationZ, handMoveSpeed * Time.deltaTime);
+                    float newRotationZ = Mathf.LerpAngle(spine.transform.localEulerAngles.z, targetRotationZ, handMoveSpeed * Time.deltaTime);
 
                     // 회전 적용
                     spine.transform.localEulerAngles = new Vector3(spine.transform.localEulerAngles.x, spine.transform.localEulerAngles.y, newRotationZ);

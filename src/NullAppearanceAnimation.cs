@@ -344,6 +344,7 @@ public class NullAppearanceAnimation : AudioObject
             SetTransparency(leftArm1Sprite, Mathf.Lerp(0.6f, 1f, t));
             SetTransparency(rightArm1Sprite, Mathf.Lerp(0.6f, 1f, t));
             SetTransparency(bodySprite, Mathf.Lerp(0.4f, 1f, t));
+            SetTransparency(mouse.GetComponent<SpriteRenderer>(), Mathf.Lerp(0.6f, 1f, t));
 
             // Walls fade out while the body fades in. After the loop they are deactivated.
             foreach (var wall in wallRenderers)

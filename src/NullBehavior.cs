@@ -152,7 +152,7 @@ public class NullBehavior : MonoBehaviour
     /// </summary>
     private IEnumerator InitializeAfterRandomPlacement()
     {
-        while (!randomPlacement.IsReady || appearanceAnimation.IsReady)
+        while (!randomPlacement.IsReady || !appearanceAnimation.IsReady)
         {
             yield return null; // 준비가 될 때까지 대기
         }

@@ -41,6 +41,7 @@ public class BossTests : GameTest
         Wait(2f);
         Assert.Equal(1, Alpha(boss, "Head"), 3);
         Assert.Equal(1, Alpha(boss, "Body"), 3);
+        Assert.Equal(1, Alpha(boss, "Mouse"), 3);
         Assert.Equal(new Vector2(4, 6), (Vector2)boss.transform.position);
         Assert.All(walls, w => Assert.False(w.gameObject.activeSelf));
         Wait(3f);
@@ -63,7 +64,9 @@ public class BossTests : GameTest
         var boss = SpawnBoss();
         var hunt = boss.GetComponent<NullBehavior>();
         Place(Player, 45, 12);
-        Wait(25f);
+        Wait(1f);
+        Assert.Null(Field<List<Vector2>>(hunt, "shortestPath"));
+        Wait(24f);
         Assert.True(boss.IsReady);
         var path = Field<List<Vector2>>(hunt, "shortestPath");
         Assert.Contains(new Vector2(19, 9), path);

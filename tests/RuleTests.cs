@@ -133,6 +133,13 @@ public class BossRules : GameTest
         Wait(0.2f);
         var expected = new[] { new Vector2(45, 12), new Vector2(57, 9), new Vector2(70, 9), new Vector2(95, 9), new Vector2(100, 9), new Vector2(100, 10) };
         Assert.Equal(expected, Field<List<Vector2>>(boss, "shortestPath"));
+
+        var spine = boss.transform.Find("Spine");
+        for (int i = 0; i < 10 * 60; i++)
+        {
+            Host.Step();
+            Assert.True(Mathf.Abs(Mathf.DeltaAngle(spine.localEulerAngles.z, 0)) <= boss.rightHandPositioner.rotationOffset + 0.01f, "a reaching hand leans the spine a little either way");
+        }
     }
 
     [Fact]
