@@ -481,8 +481,8 @@ public class RandomPlacement : MonoBehaviour
         int maxAttempts = 10000; // 최대 시도 횟수 제한 (무한 루프 방지)
 
         // The attempt cap stops the loop when the rooms cannot hold deviceCount devices under the
-        // distance rules.
-        while (deviceCount < this.deviceCount && attempts < maxAttempts)
+        // distance rules; a level with no room places none.
+        while (rooms.Count > 0 && deviceCount < this.deviceCount && attempts < maxAttempts)
         {
             attempts++;
 
@@ -544,13 +544,12 @@ public class RandomPlacement : MonoBehaviour
         List<Vector2> tempDetectorPositions = new List<Vector2>();
 
         // The loop is bounded by attempts because there may not be enough connections far enough
-        // from the door and from each other to reach detectorCount.
-        while (selectedConnections.Count < this.detectorCount && attempts < maxAttempts)
+        // from the door and from each other to reach detectorCount; a level with none places none.
+        while (connections.Count > 0 && selectedConnections.Count < this.detectorCount && attempts < maxAttempts)
         {
             attempts++;
 
-            // Random.Range with an int max excludes the max. An empty connections list makes this
-            // index throw.
+            // Random.Range with an int max excludes the max.
             var randomConnection = connections[UnityEngine.Random.Range(0, connections.Count)];
             if (!selectedConnections.Contains(randomConnection))
             {
@@ -1062,6 +1061,8 @@ public class RandomPlacement : MonoBehaviour
         }
 
         GameObject wallObject = wallTilePrefab != null ? Instantiate(wallTilePrefab, wallObjectPosition, Quaternion.identity) : new GameObject("WallTile");
+        // A new GameObject starts at the origin, so the position is set here too.
+        wallObject.transform.position = wallObjectPosition;
         // The extra 0.01 makes neighboring wall boxes overlap slightly, so no gap is left between
         // them.
         wallObject.transform.localScale = new Vector3(wallWidth + 0.01f, wallHeight + 0.01f, 1);

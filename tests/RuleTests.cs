@@ -113,6 +113,34 @@ public class LevelRules : GameTest
         Assert.Equal(84, corridor.Count);
         Assert.Equal(Vector2.up, level.corridorDirections[corridor]);
     }
+
+    [Fact]
+    public void ALevelWithNoRoomsOrNoDoorwaysIsStillMadeReady()
+    {
+        Host.LoadScene("GameScene");
+        var level = One<RandomPlacement>();
+        level.roomThresholdArea = 100000;
+        Host.Step();
+        Assert.Empty(level.rooms);
+        Assert.True(level.IsReady);
+
+        Host.LoadScene("GameScene");
+        level = One<RandomPlacement>();
+        level.connectLayer = 0;
+        Host.Step();
+        Assert.Empty(level.connections);
+        Assert.True(level.IsReady);
+    }
+
+    [Fact]
+    public void WallsMadeWithoutAPrefabStandWhereTheWallsAre()
+    {
+        Host.LoadScene("GameScene");
+        One<RandomPlacement>().wallTilePrefab = null;
+        Host.Step(5);
+        Type("A+LeftShift 180");
+        Assert.Equal(0, One<Player>().transform.position.x, 0.6);
+    }
 }
 
 public class BossRules : GameTest
