@@ -20,7 +20,8 @@ public class ButtonEffect : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 
     void OnDisable()
     {
-        buttonText.color = Color.white;
+        // Start may not have run yet when the button is shown and hidden in the same frame.
+        if (buttonText != null) buttonText.color = Color.white;
 
         if (isSelected)
         {

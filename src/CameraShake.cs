@@ -49,6 +49,8 @@ public class CameraShake : MonoBehaviour
         shakeContainer.transform.rotation = transform.rotation;
 
         transform.parent = shakeContainer.transform;
+        // The container is now the camera's root, so it is the one kept between scenes.
+        DontDestroyOnLoad(shakeContainer);
 
         originalPosition = shakeContainer.transform.localPosition;
         originalRotation = shakeContainer.transform.localRotation;

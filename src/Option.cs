@@ -57,9 +57,10 @@ public class Option : MonoBehaviour
         OptionData.currentloudnessSensibility = Mathf.Lerp(OptionData.minimumSensibility, OptionData.maximumSensibility, sensitivitySlider.value);
         OptionData.lastloudnessSensibility = OptionData.currentloudnessSensibility;
 
-        // Converts linear volume to decibels: 1 gives 0 dB and 0.5 about -6 dB. Log10(0) is
-        // negative infinity. "SFXMaster" must be an exposed mixer parameter.
-        audioMixer.SetFloat("SFXMaster", Mathf.Log10(OptionData.currentVolume) * 20);
+        // Converts linear volume to decibels: 1 gives 0 dB and 0.5 about -6 dB. A volume of 0 is
+        // taken as 0.0001, -80 dB, since Log10(0) is negative infinity. "SFXMaster" must be an
+        // exposed mixer parameter.
+        audioMixer.SetFloat("SFXMaster", Mathf.Log10(Mathf.Max(OptionData.currentVolume, 0.0001f)) * 20);
         calculator.SetLoudnessSensibility(OptionData.currentloudnessSensibility);
     }
 

@@ -172,7 +172,7 @@ public class Player : WavableObject
                 playerSpeed = runSpeed;
             }
             // 다시 쉬프트를 떼면 원상복귀
-            if (Input.GetKeyUp(KeyCode.LeftShift))
+            if (!Input.GetKey(KeyCode.LeftShift))
             {
                 isRun = false;
                 playerSpeed = normalSpeed;

@@ -75,8 +75,11 @@ public class PlayerTests : GameTest
         Load("GameScene");
         var player = Player;
         var minion = GameObject.Find("Minion");
+        Host.Hold(KeyCode.LeftShift);
+        Host.Step();
         Place(minion.transform, 9.8f, 9);
         Host.Step();
+        Host.Release();
         Assert.Equal(2, player.playerHp);
         Assert.True(player.GetComponent<Rigidbody2D>().velocity.x < 0, "knocked back away from the enemy");
         Assert.NotNull(GameObject.Find("Canvas/DamagedEvent"));
@@ -93,6 +96,8 @@ public class PlayerTests : GameTest
         Place(minion.transform, 30, 9);
         Wait(2f);
         Assert.Null(GameObject.Find("Canvas/DamagedEvent"));
+        Type("D 60");
+        Assert.Equal(player.walkClip, player.footPrintAudio.clip);
         for (int hp = 1; hp >= 0; hp--)
         {
             Place(minion.transform, player.transform.position.x + 0.8f, player.transform.position.y);
