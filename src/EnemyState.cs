@@ -168,7 +168,7 @@ public class EnemyState : MonoBehaviour
                 enemy.SetFollowTarget(strong_detection ? seen_character : null);
             }
 
-            //Return to normal after losing the player for enough time
+            //Forget the player after losing it for enough time; the check below then makes the enemy confused
             if (vision_timer > follow_time)
             {
                 // With defaults, about 5 s more silence than sound ends the chase.
@@ -182,7 +182,7 @@ public class EnemyState : MonoBehaviour
                 enemy.ChangeState(EnemyState2D.Confused);
             }
 
-            if (seen_character == null && enemy.GetState() == EnemyState2D.Chase)
+            if (seen_character == null)
             {
                 enemy.ChangeState(EnemyState2D.Confused);
             }

@@ -78,6 +78,18 @@ public class EnemyTests : GameTest
         Assert.True(spawned.roarAudioSource.isPlaying);
         for (int i = 0; i < 20 * 60 && spawned != null; i++) Host.Step();
         Assert.True(spawned == null, "removed itself");
+
+        // A shout from out of reach: the spawn heads for it, the chase runs out on the way, and it removes itself too.
+        Environment.SetEnvironmentVariable("MICROPHONE_WAV", Voice("far-shout.wav", 1, 2.5f));
+        Load("GameScene");
+        spawned = UnityEngine.Object.Instantiate(One<Spawner>().minion, new Vector3(40, 18, 0), Quaternion.identity).GetComponent<SpawnedMinion>();
+        Wait(0.8f);
+        StepBeside(spawned, 3, running: true);
+        WaitFor(spawned, EnemyState2D.Chase, 2.5f);
+        WaitFor(spawned, EnemyState2D.Confused, 7f);
+        Assert.True((spawned.transform.position - Player.transform.position).magnitude > 10, "stopped out of reach");
+        for (int i = 0; i < 11 * 60 && spawned != null; i++) Host.Step();
+        Assert.True(spawned == null, "removed itself after the chase ran out");
     }
 
     [Fact]

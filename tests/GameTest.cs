@@ -51,6 +51,21 @@ public abstract class GameTest
         return c.r == 1 && c.g == 1 && c.b == 1;
     });
 
+    /// <summary>A WAV for the microphone: silence, then a 440 Hz tone at half scale (mono, 16-bit).</summary>
+    protected static string Voice(string name, float silentSeconds, float loudSeconds)
+    {
+        string wav = Path.Combine(Path.GetTempPath(), name);
+        int rate = 16000, silent = (int)(rate * silentSeconds), n = silent + (int)(rate * loudSeconds);
+        using (var w = new BinaryWriter(File.Create(wav)))
+        {
+            w.Write("RIFF"u8.ToArray()); w.Write(36 + n * 2); w.Write("WAVEfmt "u8.ToArray());
+            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
+            w.Write("data"u8.ToArray()); w.Write(n * 2);
+            for (int i = 0; i < n; i++) w.Write((short)(i < silent ? 0 : 0.5 * 32767 * Math.Sin(2 * Math.PI * 440 * i / rate)));
+        }
+        return wav;
+    }
+
     protected static void Place(Component c, float x, float y) => c.transform.position = new Vector3(x, y, c.transform.position.z);
 
     protected static T Field<T>(object target, string name)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -50,17 +49,7 @@ public class PlayerTests : GameTest
         Wait(0.5f);
         Assert.Empty(PlayerWaves());
 
-        // A 3 s, 440 Hz tone at half scale as a mono 16-bit WAV.
-        string wav = Path.Combine(Path.GetTempPath(), "loud-voice.wav");
-        int rate = 16000, n = rate * 3;
-        using (var w = new BinaryWriter(File.Create(wav)))
-        {
-            w.Write("RIFF"u8.ToArray()); w.Write(36 + n * 2); w.Write("WAVEfmt "u8.ToArray());
-            w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-            w.Write("data"u8.ToArray()); w.Write(n * 2);
-            for (int i = 0; i < n; i++) w.Write((short)(0.5 * 32767 * Math.Sin(2 * Math.PI * 440 * i / rate)));
-        }
-        Environment.SetEnvironmentVariable("MICROPHONE_WAV", wav);
+        Environment.SetEnvironmentVariable("MICROPHONE_WAV", Voice("loud-voice.wav", 0, 3));
         Load("GameScene");
         Wait(0.5f);
         var waves = PlayerWaves();
