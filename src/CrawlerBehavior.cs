@@ -295,7 +295,6 @@ public class CrawlerBehavior : AudioObject
                     hasEnteredCameraView = true;
 
                     // 카메라 안에 들어온 순간 현재 회전값을 고정
-                    Vector3 fixedRotation = crawler.transform.rotation.eulerAngles;
                 }
                 else
                 {

@@ -138,7 +138,7 @@ public class Device : AudioObject
         if (miniGame != null)
         {
             circle = miniGame.transform.Find(CircleName)?.gameObject;
-            secondHand = miniGame.transform.Find(SecondHandName)?.GetComponent<Transform>();
+            secondHand = miniGame.transform.Find(SecondHandName);
             successZone1Circle = miniGame.transform.Find(successZone1CircleName)?.gameObject;
             successZone2Circle = miniGame.transform.Find(successZone2CircleName)?.gameObject;
             effect = miniGame.transform.Find(EffectName)?.gameObject;

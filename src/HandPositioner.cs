@@ -110,7 +110,7 @@ public class HandPositioner : AudioObject
         initialTargetPos = target.position;
         // This offset is recorded after the scale adjustment, in world space. The idle pose
         // rotates it by the body's z angle, and it does not rescale with later size changes.
-        initialTargetOffset = (Vector2)(target.position - monsterObj.transform.position);
+        initialTargetOffset = target.position - monsterObj.transform.position;
         initialHandRotationSpeed = handRotationSpeed;
 
         // Matching previousState to the starting state means no transition fires on the first
@@ -378,7 +378,7 @@ public class HandPositioner : AudioObject
     private bool IsTargetBehindMonster()
     {
         Vector2 moveDirection = GetMoveDirection();
-        Vector2 toTarget = (Vector2)(target.position - monsterObj.transform.position);
+        Vector2 toTarget = target.position - monsterObj.transform.position;
 
         return Vector2.Dot(moveDirection, toTarget) < 0f;
     }
@@ -449,8 +449,6 @@ public class HandPositioner : AudioObject
     private void HandleRotating()
     {
         Vector2 monsterForward = GetMoveDirection(); // 몬스터의 현재 방향
-        // targetDirection is not used below. The turn goal comes from rotationTargetDirection.
-        Vector2 targetDirection = (player.transform.position - monsterObj.transform.position).normalized;
         float rotationStep = rotationSpeed * Time.deltaTime; // 본체의 회전 속도
         float handRotationStep = handRotationSpeed * Time.deltaTime; // 손의 회전 속도
 
@@ -588,7 +586,7 @@ public class HandPositioner : AudioObject
 
     private void SetDesiredHandPosition()
     {
-        Vector2 targetOffset = (Vector2)(target.position - monsterObj.transform.position);
+        Vector2 targetOffset = target.position - monsterObj.transform.position;
 
         // 몸체의 크기 변화에 따른 반지름 조정
         targetOffset = targetOffset.normalized * spineRotationStartDistance;
@@ -606,7 +604,7 @@ public class HandPositioner : AudioObject
     private void RotateHandTarget(float angleDelta)
     {
         float angleDeltaRad = angleDelta * Mathf.Deg2Rad * (isRotatingCounterClockwise ? 1 : -1);
-        Vector2 targetOffset = (Vector2)(target.position - monsterObj.transform.position);
+        Vector2 targetOffset = target.position - monsterObj.transform.position;
         // Orbits the target around the body's current position by the same signed angle the body
         // turned, so the hand keeps its place relative to the body.
         Vector2 rotatedOffset = RotateVector(targetOffset, angleDeltaRad);

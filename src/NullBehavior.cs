@@ -402,7 +402,6 @@ public class NullBehavior : MonoBehaviour
         // the next direction equals the current one, so no corner is detected.
         if (currentPathIndex + 2 < shortestPath.Count)
         {
-            _ = shortestPath[currentPathIndex + 2];
             if (Vector2.Dot(nextMoveDirection, (shortestPath[currentPathIndex + 2] - shortestPath[currentPathIndex + 1]).normalized) < 0.99f)
             {
                 nextMoveDirection = (shortestPath[currentPathIndex + 2] - shortestPath[currentPathIndex + 1]).normalized;

@@ -20,7 +20,7 @@ public class RadioItem : WavableObject
 
     void Start()
     {
-        SetWave(new UnityEngine.Color(26f / 255f, 253f / 255, 4f / 255), true, true, false);
+        SetWave(new Color(26f / 255f, 253f / 255, 4f / 255), true, true, false);
 
         _audioSource.clip = _audioClip;
 

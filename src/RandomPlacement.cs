@@ -536,7 +536,6 @@ public class RandomPlacement : MonoBehaviour
     /// </summary>
     private void PlaceMetalDetectors()
     {
-        int detectorCount = 0;
         int attempts = 0;
         int maxAttempts = 5000;
 

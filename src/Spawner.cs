@@ -57,7 +57,7 @@ public class Spawner : Enemy
             // Runs spawn_minion_num - cnt times, e.g. 3 wanted and 1 nearby gives 2 spawns.
             for (int i = spawn_minion_num - 1 - cnt ;i>=0;i--)
             {
-                Vector2 spawnPosition = GenerateRandomPositionAround((Vector2)transform.position, spawnDistance);
+                Vector2 spawnPosition = GenerateRandomPositionAround(transform.position, spawnDistance);
 
                 GameObject spawnedMinion = Instantiate(minion, spawnPosition, Quaternion.identity);
             
