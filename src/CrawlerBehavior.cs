@@ -190,9 +190,9 @@ public class CrawlerBehavior : AudioObject
         actionInProgress = true;
 
         // 효과음 재생
-        int crawlerAudio = Mathf.Clamp(crawlerAttackStack, 0, audioClips.Length - 1);
+        int clipIndex = Mathf.Clamp(crawlerAttackStack, 0, audioClips.Length - 1);
         GameObject tempAudioObject;
-        var sfx = PlayOneShotAtPosition(crawlerAudio, outputAudioMixerGroup, out tempAudioObject, 0f, player.transform.position, 1f);
+        var sfx = PlayOneShotAtPosition(clipIndex, outputAudioMixerGroup, out tempAudioObject, 0f, player.transform.position, 1f);
         if (sfx == null)
         {
             Debug.LogError("AudioSource를 생성하지 못했습니다.");

@@ -126,12 +126,12 @@ public class Device : AudioObject
         }
 
         // UI 조정
-        GameObject Canvas = GameObject.Find(canvasName);
-        if (Canvas != null)
+        GameObject canvas = GameObject.Find(canvasName);
+        if (canvas != null)
         {
-            completeGage = Canvas.transform.Find(completeGageName)?.GetComponent<Image>();
-            completeGageOutBox = Canvas.transform.Find(completeGageOutBoxName)?.gameObject;
-            completeGageInBox = Canvas.transform.Find(completeGageInBoxName)?.gameObject;
+            completeGage = canvas.transform.Find(completeGageName)?.GetComponent<Image>();
+            completeGageOutBox = canvas.transform.Find(completeGageOutBoxName)?.gameObject;
+            completeGageInBox = canvas.transform.Find(completeGageInBoxName)?.gameObject;
         }
 
         // MiniGame 하위 오브젝트 조정

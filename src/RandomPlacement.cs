@@ -1239,19 +1239,19 @@ public class RandomPlacement : MonoBehaviour
 
     private void CreatePlaneObject(Rect rect, Transform parent, string regionType)
     {
-        GameObject gridCellPC = Instantiate(PlanePrefab);
+        GameObject planeObject = Instantiate(PlanePrefab);
         // The plane is parented before the world position and scale are set, so those values are
         // applied under the parent's transform.
-        gridCellPC.transform.SetParent(parent);
+        planeObject.transform.SetParent(parent);
 
         Vector2 position = new Vector2(rect.x + rect.width / 2, rect.y + rect.height / 2);
-        gridCellPC.transform.position = new Vector3(position.x, position.y, 0); // Z축 위치를 0으로 설정
+        planeObject.transform.position = new Vector3(position.x, position.y, 0); // Z축 위치를 0으로 설정
         // The scale uses the rectangle size, which assumes the plane prefab measures 1x1 at scale
         // 1.
-        gridCellPC.transform.localScale = new Vector3(rect.width, rect.height, 1);
+        planeObject.transform.localScale = new Vector3(rect.width, rect.height, 1);
 
         // regionType에 따라 Plane 오브젝트의 name 속성을 설정
-        gridCellPC.name = $"{regionType}_Plane_{rect.x}_{rect.y}";
+        planeObject.name = $"{regionType}_Plane_{rect.x}_{rect.y}";
     }
 
     private void OnDrawGizmos()
@@ -1373,17 +1373,15 @@ public class RandomPlacement : MonoBehaviour
         else if (connectedRegions.Count >= 2)
         {
             // 두 개 이상의 구역에 연결된 연결부: 색상을 혼합
-            bool isConnectedToRoom = rooms.Contains(connectedRegions[0]);
-            // Both flags check membership in rooms, so the second one means "the second region is
-            // a room".
-            bool isConnectedToCorridor = rooms.Contains(connectedRegions[1]);
+            bool isFirstRegionRoom = rooms.Contains(connectedRegions[0]);
+            bool isSecondRegionRoom = rooms.Contains(connectedRegions[1]);
 
-            if (isConnectedToRoom && isConnectedToCorridor)
+            if (isFirstRegionRoom && isSecondRegionRoom)
             {
                 // 방과 방에 연결
                 return new Color(0f, 0f, 1f, 0.2f); // 파란색 계열의 밝은 색
             }
-            else if (!isConnectedToRoom && !isConnectedToCorridor)
+            else if (!isFirstRegionRoom && !isSecondRegionRoom)
             {
                 // 통로와 통로에 연결
                 return new Color(0f, 1f, 0f, 0.2f); // 초록색 계열의 밝은 색
